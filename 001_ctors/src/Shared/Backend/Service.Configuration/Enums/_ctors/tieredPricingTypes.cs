@@ -1,0 +1,9 @@
+namespace Service.Configuration.Enums
+{
+    public enum tieredPricingTypes
+    {
+        None,
+        Fee,
+        Discount
+    }
+}

@@ -1,0 +1,17 @@
+using DataModel;
+using Microsoft.Extensions.DependencyInjection;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Ui.Kiosk
+{
+    public partial class AddCreditSuccessControl : UserControl
+    {
+        public AddCreditSuccessControl()
+        {
+            // This call is required by the designer.
+            InitializeComponent();
+            DataContext = App.Current.Services.GetService<AddCreditSuccessViewModel>();
+        }
+    }
+}

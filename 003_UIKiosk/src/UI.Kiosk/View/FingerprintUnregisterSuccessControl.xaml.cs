@@ -1,0 +1,47 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Extensions.DependencyInjection;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Ui.Kiosk
+{
+    /// <summary>
+    /// Interaction logic for FingerprintUnregisterSuccessControl.xaml
+    /// </summary>
+    public partial class FingerprintUnregisterSuccessControl : UserControl
+    {
+        bool gridStyle = Application.Current.Resources["CIRCLE_PROCESSING"]?.ToString() == "True";
+        public FingerprintUnregisterSuccessControl()
+        {
+            this.InitializeComponent();
+            this.DataContext = App.Current.Services.GetService<DialogMessageViewModel>();
+      
+        }
+
+        private void Loadded(object sender, RoutedEventArgs e)
+        {
+            if (gridStyle)
+            {
+                CanvasOut.Visibility = Visibility.Visible;
+                RectangeleGrid.Visibility = Visibility.Hidden;
+                double yWidth = CanvasOut.ActualHeight;
+                double xheight = CanvasOut.ActualWidth;
+                if (yWidth > xheight)
+                {
+                    CircularBorder.Width = xheight;
+                    CircularBorder.Height = xheight;
+                }
+                else
+                {
+                    CircularBorder.Width = yWidth;
+                    CircularBorder.Height = yWidth;
+                }
+            }
+            else
+            {
+                CanvasOut.Visibility = Visibility.Hidden;
+                RectangeleGrid.Visibility = Visibility.Visible;
+            }
+        }
+    }
+}

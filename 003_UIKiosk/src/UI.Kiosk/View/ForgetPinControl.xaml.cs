@@ -1,0 +1,50 @@
+using System.Windows;
+using System.Windows.Controls;
+using CommunityToolkit.Mvvm.Messaging;
+using DataModel;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Ui.Kiosk;
+
+public partial class ForgetPinControl : UserControl
+{
+    public ForgetPinControl()
+    {
+        InitializeComponent();
+        DataContext = App.Current.Services.GetService<ForgetPinViewModel>();
+    }
+
+    private void Loadded(object sender, RoutedEventArgs e)
+    {
+        WeakReferenceMessenger.Default.Register<KeyboardWindowMessage>(this,
+            (r, m) => { KeyboardMessage(m); });
+    }
+
+    private void KeyboardMessage(KeyboardWindowMessage m)
+    {
+        OpenKeyboard(m);
+    }
+
+    private void OpenKeyboard(KeyboardWindowMessage m)
+    {
+        var lblWatermarkTextBlock = new TextBlock();
+        var control = new NewTextBoxControl { Name = m.TextBoxName };
+        if (control.Content is Grid grid) lblWatermarkTextBlock = grid.Children[0] as TextBlock;
+
+        if (m.isKeyboardOpen)
+        {
+            lblWatermarkTextBlock.Visibility = Visibility.Visible;
+            KeyBoard.Height = new GridLength(1.5, GridUnitType.Star);
+        }
+        else
+        {
+            lblWatermarkTextBlock.Visibility = Visibility.Collapsed;
+            KeyBoard.Height = new GridLength(0, GridUnitType.Star);
+        }
+    }
+
+    private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+    {
+        WeakReferenceMessenger.Default.Unregister<KeyboardWindowMessage>(this);
+    }
+}

@@ -1,0 +1,62 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Extensions.DependencyInjection;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using System.Drawing.Imaging;
+
+namespace Ui.Kiosk
+{
+    /// <summary>
+    /// Interaction logic for StoredValueExistingAccountControl.xaml
+    /// </summary>
+    public partial class StoredValueExistingAccountControl : UserControl
+    {
+        public StoredValueExistingAccountControl()
+        {
+            InitializeComponent();
+            DataContext = App.Current.Services.GetService<StoredValueExistingAccountViewModel>();
+        }
+
+        private void Loadded(object sender, RoutedEventArgs e)
+        {
+            WeakReferenceMessenger.Default.Register<KeyboardWindowMessage>(this, (r, m) => KeyboardMessage(m));
+        }
+
+        private void KeyboardMessage(KeyboardWindowMessage m)
+        {
+            OpenKeyboard(m);
+        }
+
+        private void OpenKeyboard(KeyboardWindowMessage m)
+        {
+            TextBlock tbControl = new TextBlock();
+
+            NewTextBoxControl control = new NewTextBoxControl()
+            {
+                Name = m.TextBoxName,
+            };
+
+            if (control.Content is Grid registrationText)
+            {
+                tbControl = registrationText.Children[0] as TextBlock;
+            }
+
+            if (m.isKeyboardOpen)
+            {
+                tbControl.Visibility = Visibility.Visible;
+                KeyBoard.Height = new GridLength(1.5, GridUnitType.Star);
+            }
+            else
+            {
+                tbControl.Visibility = Visibility.Collapsed;
+                KeyBoard.Height = new GridLength(0, GridUnitType.Star);
+            }
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            WeakReferenceMessenger.Default.Unregister<KeyboardWindowMessage>(this);
+        }
+    }
+}
