@@ -53,7 +53,7 @@ namespace Service.Middleware
                 nameValueCollection = nameValueCollection.Concat(queryString).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
 
-            Uri uri = new Uri(this.uri + action + MiddlewareServceExtension.ToQueryString(nameValueCollection));
+            Uri uri = new Uri(this.uri + action + Ui.Kiosk.NetworkTester.ToQueryString(nameValueCollection));
             var response = new HttpRequestMessage(method, uri);
 
             ServicePointManager.FindServicePoint(uri).ConnectionLeaseTimeout = (int)TimeSpan.FromMinutes(1.0).TotalMilliseconds;
