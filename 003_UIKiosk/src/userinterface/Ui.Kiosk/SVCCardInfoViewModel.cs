@@ -103,6 +103,7 @@ namespace Ui.Kiosk
             else
             {
                 cardNumber = string.Empty;
+                Registration = new SVCRegistration();
             }
             await Task.Delay(250);
             IsAutoNumberFocused = flag;

@@ -1,0 +1,6 @@
+namespace Service.Alert
+{
+    public interface IAlertService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Service.Device
+{
+    public class BillValidatorEventArgs : EventArgs
+    {
+        public int Denomination { get; set; }
+    }
+}

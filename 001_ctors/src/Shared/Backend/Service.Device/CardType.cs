@@ -1,0 +1,10 @@
+namespace Service.Device
+{
+    public enum CardType
+    {
+        Unknown,
+        Credit,
+        StoredValue,
+        StoredValueCard = StoredValue
+    }
+}

@@ -1,0 +1,7 @@
+namespace Service.Device
+{
+    public interface ICastlesTerminal : IDevice
+    {
+        string SerialNumber { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Service.Device
+{
+    public interface IUcb : IDevice
+    {
+    }
+}

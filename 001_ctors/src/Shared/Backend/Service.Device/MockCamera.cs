@@ -1,0 +1,6 @@
+namespace Service.Device
+{
+    public class MockCamera : MockDevice, ICamera
+    {
+    }
+}

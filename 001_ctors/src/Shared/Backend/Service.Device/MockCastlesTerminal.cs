@@ -1,0 +1,7 @@
+namespace Service.Device
+{
+    public class MockCastlesTerminal : MockDevice, ICastlesTerminal
+    {
+        public string SerialNumber => string.Empty;
+    }
+}

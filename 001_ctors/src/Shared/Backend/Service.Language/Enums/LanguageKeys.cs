@@ -1,0 +1,32 @@
+namespace Service.Language.Enums
+{
+    public enum LanguageKeys
+    {
+        ADMINISTRATIVE_MENU,
+        AREAS,
+        CREDIT_HANDLER,
+        DATASYNC,
+        DOOR_STATE,
+        EXIT_OPERATOR_MENU,
+        INFORMATION,
+        IP,
+        KIOSK_BUILD,
+        LAST_COLLECTION_POSTED,
+        LAST_HEARTBEAT,
+        LAST_PRODUCT_UPDATE,
+        LAST_SALE_POSTED,
+        MAGSTRIPE_SERIAL_NUMBER,
+        OPERATOR_MENU,
+        PENDING_TRANSACTIONS,
+        RESTART_SERVICES,
+        RESTART_SYSTEM,
+        SEND_COLLECTIONS,
+        SERIAL_NUMBER,
+        SETTINGS,
+        TEMPERATURES,
+        UNLOCK,
+        VE_INFO_HELP,
+        WINDOWS_VERSION,
+        WORKING
+    }
+}

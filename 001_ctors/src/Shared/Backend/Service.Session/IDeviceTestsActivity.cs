@@ -1,0 +1,12 @@
+using System;
+using Ui.Kiosk;
+
+namespace Service.Session
+{
+    public interface IDeviceTestsActivity : ISessionActivity
+    {
+        event EventHandler<DeviceTestResult> TestPerformed;
+
+        void RefreshSensorBoard();
+    }
+}

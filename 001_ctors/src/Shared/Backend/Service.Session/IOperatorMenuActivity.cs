@@ -1,0 +1,6 @@
+namespace Service.Session
+{
+    public interface IOperatorMenuActivity : ISessionActivity
+    {
+    }
+}

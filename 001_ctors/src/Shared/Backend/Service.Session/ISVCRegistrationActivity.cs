@@ -1,0 +1,9 @@
+using System;
+
+namespace Service.Session
+{
+    public interface ISVCRegistrationActivity : ISessionActivity
+    {
+        event EventHandler<string> CardSwiped;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Service.UdpMessage
+{
+    public interface IUdpMessageService
+    {
+        bool Result { get; }
+
+        void SendMessage(List<SaleData> sales);
+    }
+}
