@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using DataModel;
 using Microsoft.Extensions.DependencyInjection;
 using NLog;
-using Service.Alert.Enums;
 using Service.Configuration;
 using Service.Configuration.Enums;
 using Service.CreditHandler;

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DataModel;
+using Microsoft.Extensions.DependencyInjection;
 using Service.Configuration;
 using Service.Configuration.Enums;
 using Service.CreditHandler;

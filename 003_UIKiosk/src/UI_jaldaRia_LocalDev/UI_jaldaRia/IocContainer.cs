@@ -18,7 +18,6 @@ using Service.Session;
 using Service.ShoppingCart;
 using Service.TemperatureMonitor;
 using Service.UcbMonitor;
-using Service.UCBMonitor;
 using Service.UdpMessage;
 using Ui.Kiosk.ViewModel;
 
@@ -129,6 +128,8 @@ namespace Ui.Kiosk
             Task.Factory.StartNew(creditHandlerService.Start);
 
             middlewareService.ServiceStarted += MiddlewareService_ServiceStarted;
+            middlewareService.SoftReboot += MiddlewareService_SoftReboot;
+            middlewareService.Reboot += MiddlewareService_Reboot;
             Task.Factory.StartNew(middlewareService.Start);
 
             sessionService.ServiceStarted += SessionService_ServiceStarted;

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Service.CreditHandler;
 using Service.Language;
+using Service.Session;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Media;

@@ -38,12 +38,20 @@ namespace Ui.Kiosk
             });
         }
 
-        public void Show()
+        public new void Show()
         {
 
             BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
             worker.DoWork += worker_DoWork;
             worker.ProgressChanged += worker_ProgreeChanged;
+            worker.RunWorkerCompleted += (sender, e) =>
+            {
+                if (e.Error != null)
+                {
+                    NLog.LogManager.GetCurrentClassLogger().Error(e.Error, "The services could not be started");
+                    ServicesText.Text = e.Error.Message;
+                }
+            };
             worker.RunWorkerAsync();
 
             var version = Assembly.GetExecutingAssembly().GetName().Version;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
-using Vengo.ZALLETIX.Solution.Main.Kiosk;
 
 namespace Ui.Kiosk
 {

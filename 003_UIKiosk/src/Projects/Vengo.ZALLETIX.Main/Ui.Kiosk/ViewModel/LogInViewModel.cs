@@ -10,8 +10,6 @@ using Service.Language;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using Vengo.Global;
-using Vengo.ZALLETIX.Solution.Main.Kiosk;
 
 namespace Ui.Kiosk
 {

@@ -10,9 +10,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Xml;
-using Vengo.Common.Utilities.Common.Extensions;
-using Vengo.Global;
-using Vengo.ZALLETIX.Solution.Main.Kiosk;
 
 namespace Ui.Kiosk
 {

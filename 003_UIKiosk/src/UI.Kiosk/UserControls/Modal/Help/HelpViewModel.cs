@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Service.Configuration;
 using Service.Configuration.Enums;
 using Service.Device;
-using Service.Device.Generic;
 using Service.Language;
 using System.Windows.Input;
 using System.Windows.Threading;
