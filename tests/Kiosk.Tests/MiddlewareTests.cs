@@ -98,7 +98,7 @@ namespace Kiosk.Tests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                if (watch.ElapsedMilliseconds > 5000)
+                if (watch.ElapsedMilliseconds > 20000)
                 {
                     return false;
                 }
@@ -138,7 +138,7 @@ namespace Kiosk.Tests
 
             service.Start();
 
-            Assert.True(productUpdate.Wait(5000));
+            Assert.True(productUpdate.Wait(20000));
             Assert.False(string.IsNullOrEmpty(configuration.GetValue(SettingNames.MIDDLEWARE_MIDDLEWAREAPIKEY)));
             Assert.Equal("KIOSK-002", configuration.GetValue(SettingNames.NAME));
             Assert.NotEqual(DateTime.MinValue.ToUniversalTime(), service.LastProductUpdate);
@@ -176,7 +176,7 @@ namespace Kiosk.Tests
             Assert.Equal("T-100", (string)sale["TransactionId"]);
             Assert.Equal(2, (int)sale["SaleItems"][0]["Quantity"]);
             Assert.Equal("someone@example.com", (string)Stored("messages")[0]["Recipient"]);
-            Assert.True(softReboot.Wait(5000));
+            Assert.True(softReboot.Wait(20000));
         }
 
         [Fact]

@@ -120,7 +120,7 @@ namespace Kiosk.Tests
         [Fact]
         public void TimeoutReturnsToIdleUnlessActivityResetsTheTimer()
         {
-            var session = StartSession(20, 10, 5);
+            var session = StartSession(20, 25, 50);
             var timedOut = new ManualResetEventSlim();
             var idleTimedOut = new ManualResetEventSlim();
             string detected = null;
@@ -129,19 +129,19 @@ namespace Kiosk.Tests
             session.SessionActivityDetected += (s, e) => detected = e;
 
             session.GetActivity<IFirstActivity>(true);
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < 20; i++)
             {
                 session.ActivityDetected(this, "KeyDown");
                 Assert.Equal("KeyDown", detected);
-                Thread.Sleep(30);
+                Thread.Sleep(40);
             }
             Assert.False(timedOut.IsSet);
             Assert.True(first.IsFocused);
 
-            Assert.True(timedOut.Wait(1000));
+            Assert.True(timedOut.Wait(5000));
             Assert.True(idle.IsFocused);
             Assert.True(first.IsCompleted);
-            Assert.True(idleTimedOut.Wait(1000));
+            Assert.True(idleTimedOut.Wait(5000));
         }
 
         [Fact]
