@@ -19,8 +19,6 @@ namespace Service.Configuration
         private readonly ConcurrentDictionary<string, string> dbSettings = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> fileSettings = new ConcurrentDictionary<string, string>();
 
-        public event EventHandler<string> SettingChanged;
-
         public ConfigurationService(string defaultName, IEquipmentRepository repository)
         {
             this.defaultName = defaultName;
@@ -96,10 +94,6 @@ namespace Service.Configuration
                 dbSettings[name] = value;
             }
             logger.Info($"Setting {name} saved");
-            if (notify)
-            {
-                SettingChanged?.Invoke(this, name);
-            }
         }
     }
 }

@@ -1,11 +1,7 @@
-using System;
-
 namespace Service.Configuration
 {
     public interface IConfigurationService
     {
-        event EventHandler<string> SettingChanged;
-
         void LoadFromDB();
         void LoadFromFile(string path);
         string GetValue(string name);
