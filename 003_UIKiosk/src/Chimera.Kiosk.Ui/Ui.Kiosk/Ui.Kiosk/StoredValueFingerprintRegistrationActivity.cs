@@ -73,6 +73,7 @@ namespace Ui.Kiosk
                 }
                 infoTransaction.Token = accountId;
 
+                Completed?.Invoke(this, EventArgs.Empty);
                 FingerprintRegistrationSuccess?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception ex)
@@ -89,6 +90,7 @@ namespace Ui.Kiosk
             {
                 fingerprintService.RemoveFingerprint(infoTransaction.StoredValueInfo.AccountId);
 
+                Completed?.Invoke(this, EventArgs.Empty);
                 FingerprintRegistrationSuccess?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception ex)
