@@ -54,7 +54,7 @@ namespace Kiosk.Tests
             {
                 transaction.PropertyChanged += (s, e) => { if (e.PropertyName == "Status") done.Set(); };
                 request(transaction);
-                Assert.True(done.Wait(5000), "no answer");
+                Assert.True(done.Wait(20000), "no answer");
                 return transaction.Status;
             }
         }

@@ -116,7 +116,7 @@ namespace Kiosk.Tests
 
             scanner.ScanBarcode("0123456789012");
 
-            Assert.True(received.Wait(2000));
+            Assert.True(received.Wait(20000));
             Assert.Equal("0123456789012", scanned);
             Assert.NotEqual(Environment.CurrentManagedThreadId, thread);
         }

@@ -93,6 +93,13 @@ namespace Kiosk.Tests
                 kiosk.Activity<ICheckoutActivity>(true);
 
                 // LogInAccountViewModel (isCheckout) -> StoredValueManageProcessingViewModel: LoginAccountForCheckout
+                var refused = kiosk.NextAccountAnswer();
+                kiosk.Activity<IStoredValueActivity>(true).AccountSearch(new AccountInfo
+                {
+                    SearchEntry = "ann@example.com", PinNumber = "999999", StoredValueTransactionType = StoredValueTransactionType.CheckoutMyAccount
+                }, true);
+                Assert.Equal("RegistrationFailure", Wait(refused).Event);
+
                 var login = kiosk.NextAccountAnswer();
                 kiosk.Activity<IStoredValueActivity>(true).AccountSearch(new AccountInfo
                 {
@@ -141,6 +148,26 @@ namespace Kiosk.Tests
                 Assert.Equal(PaymentTypes.Cash, sale.PaymentTypeId);
                 Assert.Equal(7.50M, sale.GrandTotal);
                 Assert.Equal(10M, Assert.Single(kiosk.Repository.GetUncollectedBills()).Denomination);
+            }
+        }
+
+        [Fact]
+        public void J10_ACashCheckoutThatTimesOutIsCanceled()
+        {
+            using (var kiosk = new KioskHarness())
+            {
+                kiosk.FillCart(7.50M);
+                var checkout = kiosk.Activity<ICheckoutActivity>(true);
+                var cash = kiosk.Activity<ICashCheckoutActivity>(true);
+                cash.BeginTransaction(checkout.Transaction);
+                var failed = Once<TransactionData>(h => cash.CheckoutFailed += h);
+
+                // CashCheckoutViewModel, when its dialog times out
+                cash.SetTransactionTimedOut();
+
+                Assert.Equal(CreditHandlerTransactionStatus.Canceled, Wait(failed).Status);
+                Assert.Empty(kiosk.Repository.GetUnpostedSales());
+                Assert.True(cash.IsCompleted);
             }
         }
 

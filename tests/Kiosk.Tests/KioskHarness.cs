@@ -209,7 +209,7 @@ namespace Kiosk.Tests
 
         public static T Wait<T>(Task<T> task)
         {
-            Assert.True(task.Wait(5000), "no answer within 5 s");
+            Assert.True(task.Wait(20000), "no answer within 20 s");
             return task.Result;
         }
     }

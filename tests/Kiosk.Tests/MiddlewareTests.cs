@@ -154,7 +154,7 @@ namespace Kiosk.Tests
         }
 
         [Fact]
-        public void SalesAndMessagesReachTheServerAndAreMarkedPosted()
+        public void SalesReloadsMessagesAndEventsReachTheServerAndAreMarkedPosted()
         {
             var (_, repository, service) = CreateService("key-001", "KIOSK-001");
             repository.AddSale(new Sale
@@ -166,16 +166,21 @@ namespace Kiosk.Tests
                 SaleItems = { new SaleItem { ProductCode = "1001", ProductName = "Water", Quantity = 2, Price = 1.50m } }
             });
             repository.AddMessage(MessageTypes.Receipt_EMail, "someone@example.com", "Your receipt", "Thank you");
+            repository.AddReload(new Reload { TransactionId = "R-7", TransactionDate = DateTime.Now, Amount = 5m, TransactionMethod = TransactionMethod.Cash, AccountId = "A-1" });
+            repository.AddEvent("OutOfService", "Kiosk set out of service");
             var softReboot = new ManualResetEventSlim();
             service.SoftReboot += (sender, e) => softReboot.Set();
 
             service.Start();
 
-            Assert.True(WaitUntil(() => repository.GetUnpostedSales().Count == 0 && repository.GetUnpostedMessages().Count == 0));
+            Assert.True(WaitUntil(() => repository.GetUnpostedSales().Count == 0 && repository.GetUnpostedMessages().Count == 0
+                && repository.GetUnpostedReloads().Count == 0 && repository.GetUnpostedEvents().Count == 0));
             var sale = Stored("sales")[0];
             Assert.Equal("T-100", (string)sale["TransactionId"]);
             Assert.Equal(2, (int)sale["SaleItems"][0]["Quantity"]);
             Assert.Equal("someone@example.com", (string)Stored("messages")[0]["Recipient"]);
+            Assert.Equal("R-7", (string)Stored("reloads")[0]["TransactionId"]);
+            Assert.Equal("OutOfService", (string)Stored("events")[0]["EventType"]);
             Assert.True(softReboot.Wait(20000));
         }
 

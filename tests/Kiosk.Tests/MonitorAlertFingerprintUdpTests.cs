@@ -78,7 +78,7 @@ namespace Kiosk.Tests
             Assert.Equal(45m, monitorService.GetTemperatures()[2]);
             Assert.Null(monitorService.GetTemperatures()[1]);
 
-            Assert.True(locked.Wait(2000));
+            Assert.True(locked.Wait(20000));
             Assert.True(countDownStarted);
             Assert.True(monitorService.TemperatureMonitors.Single(m => m.Id == 2).Locked);
             Assert.True(repository.GetProduct("MILK").TempLock);

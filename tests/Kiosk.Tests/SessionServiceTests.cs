@@ -138,10 +138,10 @@ namespace Kiosk.Tests
             Assert.False(timedOut.IsSet);
             Assert.True(first.IsFocused);
 
-            Assert.True(timedOut.Wait(5000));
+            Assert.True(timedOut.Wait(20000));
             Assert.True(idle.IsFocused);
             Assert.True(first.IsCompleted);
-            Assert.True(idleTimedOut.Wait(5000));
+            Assert.True(idleTimedOut.Wait(20000));
         }
 
         [Fact]

@@ -131,6 +131,7 @@ namespace Ui.Kiosk
         {
             CashMessage = BalanceMessage = BalanceMessage1 = string.Empty;
             cashCheckoutActivity.BillInserted -= CashCheckoutActivity_BillInserted;
+            WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this);
             ButtonColumnSpan = 2;
             CashWarningVisible = Visibility.Visible;   
             CashPurchaseVisible = Visibility.Collapsed;                  
@@ -140,6 +141,7 @@ namespace Ui.Kiosk
         {           
             cashCheckoutActivity = sessionService.GetActivity<ICashCheckoutActivity>(true);  
             cashCheckoutActivity.BillInserted += CashCheckoutActivity_BillInserted;
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => Application.Current.Dispatcher.Invoke(TimedOut));
             CashMessage = languageService.GetValue("CASH_MESSAGE");
             CashWarningMessage = languageService.GetValue("CASH_WARNING_MESSAGE");
             CashWarningTitle = languageService.GetValue("ATTENTION");
@@ -197,6 +199,16 @@ namespace Ui.Kiosk
             }
         }
      
+        private void TimedOut()
+        {
+            cashCheckoutActivity.SetTransactionTimedOut();
+            WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
+            {
+                UserControlType = typeof(CheckoutFailureControl),
+                Notification = "CheckoutFailure"
+            });
+        }
+
         private void Cancel()
         {
             sessionService.Complete(cashCheckoutActivity, null);

@@ -146,6 +146,7 @@ namespace Ui.Kiosk
             MessageText = languageService.GetValue("TRANSACTION_CANCELLED_MESSAGE");
             ThankYouText = languageService.GetValue("THANK_YOU");
             OKText = languageService.GetValue("OK");
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => Application.Current.Dispatcher.Invoke(OK));
 
             // Log the cancellation in messages
 
@@ -154,6 +155,7 @@ namespace Ui.Kiosk
 
         private void ViewUnloaded()
         {
+            WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this);
             SnapShotImage = null;
             CancelledSale = null;
             SnapshotGuid = string.Empty;

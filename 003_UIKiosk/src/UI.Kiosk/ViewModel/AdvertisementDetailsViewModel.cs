@@ -105,12 +105,14 @@ namespace Ui.Kiosk
 
         private void ViewLoaded()
         {
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => OK());
             DisplayPromo();
             OKText = languageService.GetValue("OK");
         }
 
         private void ViewUnloaded()
         {
+            WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this);
             PromoContent = null;
         }
         private void DisplayPromo()

@@ -54,10 +54,11 @@ namespace Ui.Kiosk
 
 
 
-        public CameraViewModel(IDeviceService deviceService, IConfigurationService configurationService)
+        public CameraViewModel(IDeviceService deviceService, IConfigurationService configurationService, IEquipmentRepository equipmentRepository)
         {
             this.deviceService = deviceService;
             this.configurationService = configurationService;
+            this.equipmentRepository = equipmentRepository;
             ViewLoadedCommand = new RelayCommand(ViewLoaded);
             ViewUnloadedCommand = new RelayCommand(ViewUnloaded);
             takeNextTrigger = new AutoResetEvent(true);

@@ -16,5 +16,6 @@ namespace Service.Session
         void DisableAcceptance();
         decimal GetAvailableCredit();
         void Checkout();
+        void SetTransactionTimedOut();
     }
 }

@@ -299,6 +299,7 @@ namespace Ui.Kiosk
 
                     if (response.StoredValueInfo?.StoredValueTransactionType == StoredValueTransactionType.Registration ||
                         response.StoredValueInfo?.StoredValueTransactionType == StoredValueTransactionType.Search ||
+                        response.StoredValueInfo?.StoredValueTransactionType == StoredValueTransactionType.LoginAccountForCheckout ||
                         response.StoredValueInfo?.StoredValueTransactionType == StoredValueTransactionType.RecoverPin)
                     {
                         RegistrationFailure?.Invoke(this, response);

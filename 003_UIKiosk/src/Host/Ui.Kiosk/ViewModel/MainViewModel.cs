@@ -790,7 +790,10 @@ namespace Ui.Kiosk
 			}
 			else
 			{
+				// Leaving the admin menu (ExitAdminMainMenu): as leaving the operator menu, back to Idle and to the window setting.
+				sessionService.ResetActivities();
 				SwitchView(CurrentMainMenu.GetType());
+				WindowTopmost = SetWindowTopmost;
 			}
 		}
 

@@ -91,7 +91,7 @@ namespace Ui.Kiosk
                 Notification = "DisplayRemoveConfirm"
             };
 
-            WeakReferenceMessenger.Default.Send(dialogWindowMessage);
+            Application.Current.Dispatcher.Invoke(() => WeakReferenceMessenger.Default.Send(dialogWindowMessage));
         }
 
         /*

@@ -154,6 +154,7 @@ namespace Ui.Kiosk
         private void Loaded()
         {
 
+            WeakReferenceMessenger.Default.Unregister<KeyboardWindowMessage>(this);
             WeakReferenceMessenger.Default.Register<KeyboardWindowMessage>(this, (r, m) =>
             {
                 KeyboardMessage(m);

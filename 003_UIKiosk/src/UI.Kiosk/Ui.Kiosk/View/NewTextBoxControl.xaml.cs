@@ -1,6 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Ui.Kiosk
 {
@@ -127,6 +129,23 @@ namespace Ui.Kiosk
                 TextBlockCustom.Padding = new Thickness(6, 10, 0, 5);
                 TextBlockCustom.Margin = new Thickness(0, 0, 12, 0);
             }
+        }
+
+        // A tap on the box opens the keyboard on it, as a screen does for its first box (KeyboardWindowMessageForOpeningKeyboard).
+        private void TextBoxCustom_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (TextBoxCustomTag == null)
+            {
+                return;
+            }
+            KeyboardViewModel keyboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
+            keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage
+            {
+                TextBoxName = TextBoxCustomTag,
+                InputScope = TextBoxInputScope,
+                AllUserEntry = TextBoxInputScope == "Password" ? string.Empty : TextBoxText
+            };
+            keyboardViewModel.ViewLoadedCommand.Execute(null);
         }
 
         private void VisibleBar(SwitchKeyboardBarVisibility m)

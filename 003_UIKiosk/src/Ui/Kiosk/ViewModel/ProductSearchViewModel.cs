@@ -318,7 +318,6 @@ namespace Ui.Kiosk
         {
             WeakReferenceMessenger.Default.Unregister<KeyboardWindowMessage>(this);
             WeakReferenceMessenger.Default.Unregister<ChangeLanguageMessage>(this);
-            middlewareService.ProductUpdate -= MiddlewareService_ProductUpdate;
             DisplayButtonList.Clear();
         }//end ViewUnloaded
 
@@ -402,7 +401,7 @@ namespace Ui.Kiosk
             if (m.isKeyboardOpen)
             {
                 SelectedTextBoxText = m.AllUserEntry;
-                typeof(ProductSearchViewModel).GetProperty(SelectedTextBox).SetValue(App.Current.Services.GetService<ProductSearchViewModel>(), SelectedTextBoxText);
+                typeof(ProductSearchViewModel).GetProperty(SelectedTextBox)?.SetValue(App.Current.Services.GetService<ProductSearchViewModel>(), SelectedTextBoxText);
             }//end if
         }//end KeyboardMessage
 

@@ -339,7 +339,7 @@ public class ShoppingCartViewModel : ObservableObject
                     {
                         Timeout = 3000
                     }
-                }, "CardReadError");
+                });
             });
         }
     }

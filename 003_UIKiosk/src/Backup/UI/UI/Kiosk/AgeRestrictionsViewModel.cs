@@ -123,10 +123,12 @@ namespace Ui.Kiosk
 
         private void ViewUnloaded()
         {
+            WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this);
         }
 
         private void ViewLoaded()
         {
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => Application.Current.Dispatcher.Invoke(Cancel));
             var restrictionPinOverride = configurationService.GetValue(SettingNames.AGERESTRICTION_PIN_OVERRIDE, true);
 
             if (restrictionPinOverride == true)

@@ -171,6 +171,7 @@ namespace Ui.Kiosk
             }
             else
             {
+                App.Current.Services.GetService<ReceiptEmailViewModel>().Transaction = e;
                 ReceiptEmailValidationFailedViewModel viewmodel = App.Current.Services.GetService<ReceiptEmailValidationFailedViewModel>();
                 viewmodel.ReturnType = typeof(ReceiptEmailControl);
                 viewmodel.Email = email;
@@ -200,6 +201,7 @@ namespace Ui.Kiosk
             }
             else
             {
+                App.Current.Services.GetService<ReceiptSMSViewModel>().Transaction = e;
                 ReceiptSMSValidationFailedViewModel viewmodel = App.Current.Services.GetService<ReceiptSMSValidationFailedViewModel>();
                 viewmodel.ReturnType = typeof(ReceiptSMSControl);
                 viewmodel.PhoneNumber = phonenumber;

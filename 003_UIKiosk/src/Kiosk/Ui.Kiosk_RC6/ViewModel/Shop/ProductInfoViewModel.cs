@@ -199,11 +199,13 @@ namespace Ui.Kiosk
         private void ViewUnloaded()
         {
             shoppingCartService.ShoppingCart.CollectionChanged -= ShoppingCart_CollectionChanged;
+            WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this);
         }
 
         private void ViewLoaded()
         {
             shoppingCartService.ShoppingCart.CollectionChanged += ShoppingCart_CollectionChanged;
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => Application.Current.Dispatcher.Invoke(() => CancelDialog(null)));
             QTYText = languageService.GetValue("QTY");
             ProductBarcodesText = languageService.GetValue("PRODUCT_BARCODES");
             PriceText = languageService.GetValue("PRICE");

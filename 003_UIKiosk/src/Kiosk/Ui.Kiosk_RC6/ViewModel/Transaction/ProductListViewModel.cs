@@ -130,6 +130,7 @@ namespace Ui.Kiosk
         }
         private void DisplayTransactions()
         {
+            ProductList.Clear();
             foreach(Product n in equipmentRepository.GetProducts())
             {
                 ProductList.Add(new Product

@@ -189,7 +189,7 @@ namespace Ui.Kiosk
             set
             {
                 pendingTransactions = value;
-                OnPropertyChanged("LanguageValueList");
+                OnPropertyChanged(nameof(PendingTransactions));
             }
         }
         public Type NextMenu { get; set; }

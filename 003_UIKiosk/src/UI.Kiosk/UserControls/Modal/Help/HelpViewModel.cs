@@ -17,6 +17,7 @@ namespace Ui.Kiosk
         // Commands
         public ICommand OKCommand { get; private set; }
         public ICommand ViewLoadedCommand { get; set; }
+        public ICommand ViewUnloadedCommand { get; set; }
 
         // Text
         private string _operatorTitleText;
@@ -58,11 +59,13 @@ namespace Ui.Kiosk
         {
             this.languageService = languageService;
             ViewLoadedCommand = new RelayCommand(ViewLoaded);
+            ViewUnloadedCommand = new RelayCommand(() => WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this));
             OKCommand = new RelayCommand(OK);
         }
 
         private void ViewLoaded()
         {
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => OK());
             // Text
             if (CompanyInfo)
             {

@@ -61,6 +61,7 @@ namespace Ui.Kiosk
 
         private void ViewUnloaded()
         {
+            WeakReferenceMessenger.Default.Unregister<DialogTimeoutMessage>(this);
         }
 
         private void ViewLoaded()
@@ -68,6 +69,7 @@ namespace Ui.Kiosk
             Message = languageService.GetValue("RESTART_CONFIRMATION");
             YesText = languageService.GetValue("YES");
             CancelText = languageService.GetValue("CANCEL");
+            WeakReferenceMessenger.Default.Register<DialogTimeoutMessage>(this, (r, m) => Cancel());
         }
 
         private void Cancel()
