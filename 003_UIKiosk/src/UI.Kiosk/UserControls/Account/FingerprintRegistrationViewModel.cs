@@ -137,6 +137,7 @@ namespace Ui.Kiosk
             fingerprintActivity = sessionService.GetActivity<IStoredValueFingerprintRegistrationActivity>(true);
             WeakReferenceMessenger.Default.Unregister<KeyboardWindowMessage>(this);
             WeakReferenceMessenger.Default.Register<KeyboardWindowMessage>(this, (r, m) => { KeyboardMessage(m); });
+            App.Current.Services.GetService<KeyboardViewModel>().KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage { InputScope = "Number", TextBoxName = nameof(ZipCode) };
 
             StatusText = languageService.GetValue("FINGERPRINT_STATUS");
             FPRegisterText = languageService.GetValue("FINGERPRINT_REGISTER");
