@@ -42,16 +42,7 @@ namespace Kiosk.Tests
             }
 
             var deviceService = new DeviceService();
-            deviceService.AddDevice(BarcodeScanner.Factory(config, deviceService));
-            deviceService.AddDevice(BillValidator.Factory(config, deviceService));
-            deviceService.AddDevice(Camera.Factory(config, deviceService));
-            deviceService.AddDevice(CastlesTerminal.Factory(config, deviceService));
-            deviceService.AddDevice(FingerprintScanner.Factory(config, deviceService));
-            deviceService.AddDevice(MagneticStripeReader.Factory(config, deviceService, null));
-            deviceService.AddDevice(NayaxTerminal.Factory(config, deviceService));
-            deviceService.AddDevice(RfidReader.Factory(config, deviceService));
-            deviceService.AddDevice(SensorBoard.Factory(config, deviceService));
-            deviceService.AddDevice(UCB.Factory(config, deviceService));
+            KioskHarness.AddDevices(deviceService, config, null);
             return deviceService;
         }
 

@@ -78,16 +78,7 @@ namespace Kiosk.Tests
             Cart = new ShoppingCartService(Configuration, middlewareService, CreditHandler, Repository);
             Fingerprints = new FingerprintService(Repository, Configuration);
 
-            Devices.AddDevice(BarcodeScanner.Factory(Configuration, Devices));
-            Devices.AddDevice(BillValidator.Factory(Configuration, Devices));
-            Devices.AddDevice(Camera.Factory(Configuration, Devices));
-            Devices.AddDevice(CastlesTerminal.Factory(Configuration, Devices));
-            Devices.AddDevice(FingerprintScanner.Factory(Configuration, Devices));
-            Devices.AddDevice(MagneticStripeReader.Factory(Configuration, Devices, languageService));
-            Devices.AddDevice(NayaxTerminal.Factory(Configuration, Devices));
-            Devices.AddDevice(RfidReader.Factory(Configuration, Devices));
-            Devices.AddDevice(SensorBoard.Factory(Configuration, Devices));
-            Devices.AddDevice(UCB.Factory(Configuration, Devices));
+            AddDevices(Devices, Configuration, languageService);
 
             Session.AddActivity(new CheckoutActivity(Repository, Session, Devices, CreditHandler, Cart, udpMessageService, Configuration, Fingerprints));
             IIdleActivity idleActivity = new IdleActivity(Session, Devices, CreditHandler, Cart);
@@ -205,6 +196,21 @@ namespace Kiosk.Tests
             var result = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
             subscribe((s, e) => result.TrySetResult(s));
             return result.Task;
+        }
+
+        // The devices, as IocContainer adds them.
+        public static void AddDevices(DeviceService devices, IConfigurationService configuration, ILanguageService languageService)
+        {
+            devices.AddDevice(BarcodeScanner.Factory(configuration, devices));
+            devices.AddDevice(BillValidator.Factory(configuration, devices));
+            devices.AddDevice(Camera.Factory(configuration, devices));
+            devices.AddDevice(CastlesTerminal.Factory(configuration, devices));
+            devices.AddDevice(FingerprintScanner.Factory(configuration, devices));
+            devices.AddDevice(MagneticStripeReader.Factory(configuration, devices, languageService));
+            devices.AddDevice(NayaxTerminal.Factory(configuration, devices));
+            devices.AddDevice(RfidReader.Factory(configuration, devices));
+            devices.AddDevice(SensorBoard.Factory(configuration, devices));
+            devices.AddDevice(UCB.Factory(configuration, devices));
         }
 
         public static T Wait<T>(Task<T> task)
