@@ -9,7 +9,7 @@ using Service.CreditHandler.Helpers;
 namespace Service.ShoppingCart
 {
     // The cart's pricing: the sale items carry the per-unit amounts (unrounded) and the totals are their sums rounded as the receipt
-    // rounds them (Transaction.GetSaleTotal), so a sale made of them totals what the cart totals.
+    // rounds them (one GetSaleTotal for both), so a sale made of them totals what the cart totals.
     public static class ShoppingCartExtensions
     {
         public static ShoppingCartTotal GetShoppingCartTotal(this IEnumerable<ShoppingCartItem> items, IConfigurationService configurationService)
@@ -51,15 +51,16 @@ namespace Service.ShoppingCart
 
         internal static ShoppingCartTotal GetShoppingCartTotal(List<SaleItem> saleItems, IConfigurationService configurationService)
         {
+            SaleTotal sums = saleItems.GetSaleTotal();
             ShoppingCartTotal total = new ShoppingCartTotal
             {
-                SubTotal = Round(saleItems.Sum(i => i.Price * i.Quantity)),
-                TotalDiscounts = Round(saleItems.Sum(i => i.Discount * i.Quantity)),
-                TotalFees = Round(saleItems.Sum(i => i.Fee * i.Quantity)),
-                TotalTaxes = Round(saleItems.Sum(i => i.Tax * i.Quantity)),
-                TotalDeposits = Round(saleItems.Sum(i => i.Deposit * i.Quantity))
+                SubTotal = sums.SubTotal,
+                TotalDiscounts = sums.TotalDiscounts,
+                TotalFees = sums.TotalFees,
+                TotalTaxes = sums.TotalTaxes,
+                TotalDeposits = sums.TotalDeposits,
+                Total = sums.Total
             };
-            total.Total = total.SubTotal - total.TotalDiscounts + total.TotalFees + total.TotalTaxes + total.TotalDeposits;
 
             // Total is the card price; TieredDiscount is what a stored-value or cash payer saves (the rule ApplyTieredPricing applies to the sale)
             total.TieredDiscount = TieredPricing.GetTieredDiscount(total.Total, configurationService);

@@ -23,12 +23,21 @@ namespace Service.CreditHandler.Helpers
     {
         public static SaleTotal GetSaleTotal(this TransactionData transaction)
         {
-            List<SaleItem> items = transaction.Sale?.SaleItems ?? new List<SaleItem>();
+            SaleTotal total = (transaction.Sale?.SaleItems ?? new List<SaleItem>()).GetSaleTotal();
+            total.TotalFees += transaction.TieredFee;
+            total.TotalDiscounts += transaction.TieredDiscount;
+            total.Total += transaction.TieredFee - transaction.TieredDiscount;
+            return total;
+        }
+
+        // The sums of the items' per-unit amounts, each rounded to the cent: the receipt's and the shopping cart's totals.
+        public static SaleTotal GetSaleTotal(this IEnumerable<SaleItem> items)
+        {
             var total = new SaleTotal
             {
                 SubTotal = Round(items.Sum(i => i.Price * i.Quantity)),
-                TotalFees = Round(items.Sum(i => i.Fee * i.Quantity)) + transaction.TieredFee,
-                TotalDiscounts = Round(items.Sum(i => i.Discount * i.Quantity)) + transaction.TieredDiscount,
+                TotalFees = Round(items.Sum(i => i.Fee * i.Quantity)),
+                TotalDiscounts = Round(items.Sum(i => i.Discount * i.Quantity)),
                 TotalTaxes = Round(items.Sum(i => i.Tax * i.Quantity)),
                 TotalDeposits = Round(items.Sum(i => i.Deposit * i.Quantity))
             };
