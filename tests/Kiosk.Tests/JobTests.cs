@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DataModel;
+using Service.Configuration.Enums;
 using Service.CreditHandler;
 using Service.Device;
 using Service.Session;
@@ -54,6 +55,12 @@ namespace Kiosk.Tests
                 Assert.Equal(6.50M, sale.GrandTotal);
                 Assert.Equal(2, sale.SaleItems.Count);
                 Assert.Empty(kiosk.Cart.ShoppingCart);
+
+                // A free cart: CheckoutViewModel checks out at once, with no card
+                kiosk.FillCart(0.00M);
+                var free = kiosk.NextCheckout();
+                kiosk.Activity<ICheckoutActivity>(true).Checkout();
+                Assert.Equal(CreditHandlerTransactionStatus.Approved, Wait(free).Status);
             }
         }
 
@@ -81,6 +88,19 @@ namespace Kiosk.Tests
                 Assert.Equal(CreditHandlerTransactionStatus.Approved, approved.Status);
                 Assert.Equal(16.00M, approved.StoredValueInfo.Balance);
                 Assert.Equal(PaymentTypes.StoredValueCard, Assert.Single(kiosk.Repository.GetUnpostedSales()).PaymentTypeId);
+
+                // The processor offline: CheckoutProcessingStoredValueViewModel books the sale against the last known balance
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_DEMO_OFFLINE, "true");
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_OFFLINEENABLED, "true");
+                kiosk.FillCart(4.00M);
+                kiosk.Activity<ICheckoutActivity>(true);
+                var unanswered = kiosk.NextCheckout();
+                kiosk.Scanner.ScanBarcode("SV1001");
+                var offline = Wait(unanswered);
+                Assert.True(kiosk.CreditHandler.CanRunOffline(offline) && kiosk.CreditHandler.PurchaseOffline(offline));
+                Assert.Equal(12.00M, offline.StoredValueInfo.Balance);
+                Assert.StartsWith("OFFLINE-", offline.TransactionId);
+                Assert.Equal(offline.TransactionId, kiosk.Repository.GetUnpostedSales()[1].TransactionId);
             }
         }
 
@@ -125,7 +145,10 @@ namespace Kiosk.Tests
         {
             using (var kiosk = new KioskHarness())
             {
-                kiosk.FillCart(7.50M);
+                // Tiered pricing: cash pays 3% less than the card price of 10.00
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_TIEREDPRICINGTYPE, "Discount");
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_TIEREDPRICINGPERCENT, "3");
+                kiosk.FillCart(10.00M);
                 var checkout = kiosk.Activity<ICheckoutActivity>(true);
 
                 // CheckoutViewModel.CashCheckout, then CashCheckoutViewModel
@@ -134,20 +157,20 @@ namespace Kiosk.Tests
                 kiosk.Session.Complete(checkout, null);
                 var inserted = Once<TransactionData>(h => cash.BillInserted += h);
                 cash.EnableAcceptance();
-                kiosk.Bills.CashPayment("10");
+                kiosk.Bills.CashPayment("20");
                 Wait(inserted);
-                Assert.Equal(10M, cash.GetAvailableCredit());
+                Assert.Equal(20M, cash.GetAvailableCredit());
                 cash.DisableAcceptance();
 
                 var success = Once<TransactionData>(h => cash.CheckoutSuccess += h);
                 cash.Checkout();
 
                 Assert.Equal(CreditHandlerTransactionStatus.Approved, Wait(success).Status);
-                Assert.Equal(2.50M, kiosk.Ucb.Credit);
+                Assert.Equal(10.30M, kiosk.Ucb.Credit);
                 var sale = Assert.Single(kiosk.Repository.GetUnpostedSales());
                 Assert.Equal(PaymentTypes.Cash, sale.PaymentTypeId);
-                Assert.Equal(7.50M, sale.GrandTotal);
-                Assert.Equal(10M, Assert.Single(kiosk.Repository.GetUncollectedBills()).Denomination);
+                Assert.Equal(9.70M, sale.GrandTotal);
+                Assert.Equal(20M, Assert.Single(kiosk.Repository.GetUncollectedBills()).Denomination);
             }
         }
 

@@ -28,7 +28,7 @@ namespace Kiosk.Tests
   ""equipment"": [ { ""Name"": ""KIOSK-001"", ""ApiKey"": ""key-001"", ""Command"": ""SoftReboot"" } ],
   ""products"": [
     { ""Id"": 1, ""Code"": ""1001"", ""Name"": ""Water"", ""Price"": 1.50, ""Barcodes"": ""0123,0456"", ""Category"": ""Drinks"" },
-    { ""Id"": 2, ""Code"": ""2001"", ""Name"": ""Granola"", ""Price"": 1.75, ""Category"": ""Snacks"" } ],
+    { ""Id"": 2, ""Code"": ""2001"", ""Name"": ""Granola"", ""Price"": 1.75 } ],
   ""planogram"": [ { ""Slot"": ""A1"", ""ProductCode"": ""1001"", ""Area"": ""Cooler"", ""Capacity"": 10 } ],
   ""promotions"": [ { ""Id"": 7, ""Name"": ""2 waters for 2.50"", ""PromotionTypeId"": 0, ""Amount"": 2.50, ""Quantity"": 2, ""ProductCodes"": [ ""1001"" ] } ]
 }";
@@ -147,6 +147,7 @@ namespace Kiosk.Tests
             Assert.Equal("Cooler", water.Area);
             Assert.Equal("0123,0456", water.Barcodes);
             Assert.Equal(2, repository.GetProducts().Count);
+            Assert.Equal(string.Empty, repository.GetProduct("2001").Category);   // sent without a category
             var promotion = Assert.Single(repository.GetPromotions());
             Assert.Equal("1001", Assert.Single(promotion.PromotionProducts).ProductCode);
             Assert.True(WaitUntil(() => service.LastHeartbeat != DateTime.MinValue.ToUniversalTime()));

@@ -265,7 +265,7 @@ namespace Service.Middleware
                 Barcodes = p.Barcodes ?? string.Empty,
                 HotButton = string.IsNullOrEmpty(p.HotButton) && buttons.ContainsKey(p.Code) ? buttons[p.Code] : p.HotButton,
                 Area = areas.ContainsKey(p.Code) ? areas[p.Code] : p.Area,
-                Category = p.Category,
+                Category = p.Category ?? string.Empty,
                 TaxRate = p.TaxRate,
                 Deposit = p.Deposit,
                 Discount = p.Discount,

@@ -166,7 +166,8 @@ namespace Ui.Kiosk
 		public void Checkout()
 		{
 			var clientCredit = this.UCBMonitorService.Credit;
-			var cartTotal = this.shoppingCartService.GetShoppingCartTotal().Total;
+			var totals = this.shoppingCartService.GetShoppingCartTotal();
+			var cartTotal = totals.Total - totals.TieredDiscount; // the cash price
 
 			this.Unfocus();
 

@@ -157,7 +157,9 @@ namespace Ui.Kiosk
 
         private void CashCheckoutActivity_BillInserted(object sender, TransactionData e)
         {
-            cartTotal = shoppingCartService.GetShoppingCartTotal().Total.ToString("c");
+            ShoppingCartTotal totals = shoppingCartService.GetShoppingCartTotal();
+            decimal cashTotal = totals.Total - totals.TieredDiscount;
+            cartTotal = cashTotal.ToString("c");
             ucbTotal = cashCheckoutActivity.GetAvailableCredit().ToString("c");
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
@@ -165,7 +167,7 @@ namespace Ui.Kiosk
                 BalanceMessage1 = languageService.GetValue("CASH_INSERTED") + " " + ucbTotal;
             }));
 
-            if (cashCheckoutActivity.GetAvailableCredit() >= shoppingCartService.GetShoppingCartTotal().Total)
+            if (cashCheckoutActivity.GetAvailableCredit() >= cashTotal)
             {
                 cashCheckoutActivity.DisableAcceptance();
                 ButtonColumnSpan = 1;
@@ -182,12 +184,14 @@ namespace Ui.Kiosk
         {
             CashWarningVisible = Visibility.Collapsed;
             CashPurchaseVisible = Visibility.Visible;
-            cartTotal = shoppingCartService.GetShoppingCartTotal().Total.ToString("c");
+            ShoppingCartTotal totals = shoppingCartService.GetShoppingCartTotal();
+            decimal cashTotal = totals.Total - totals.TieredDiscount;
+            cartTotal = cashTotal.ToString("c");
             ucbTotal = cashCheckoutActivity.GetAvailableCredit().ToString("c");
             BalanceMessage = languageService.GetValue("CART_TOTAL") + " " + cartTotal;
             BalanceMessage1 = languageService.GetValue("CASH_INSERTED") + " " + ucbTotal;
 
-            if (cashCheckoutActivity.GetAvailableCredit() >= shoppingCartService.GetShoppingCartTotal().Total)
+            if (cashCheckoutActivity.GetAvailableCredit() >= cashTotal)
             {
                 cashCheckoutActivity.DisableAcceptance();
                 ButtonColumnSpan = 1;

@@ -118,7 +118,7 @@ namespace Ui.Kiosk
         private void DisplayPromo()
         {
             var titleWeight = 4;
-            var titleSegment = (!Promo.ShowTitle) ? 1 : 0;
+            var titleSegment = (Promo.ShowTitle) ? 1 : 0;
             var descriptionSegment = (!string.IsNullOrEmpty(Promo.Description)) ? 1 : 0;
             double dateWeight = (Promo.StartDate == null) ? 0 : .5;
 

@@ -382,7 +382,7 @@ namespace Ui.Kiosk
 
         private void Cancel()
         {
-
+            sessionService.Complete(storedValueActivity);
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
             {
                 UserControlType = null,

@@ -248,6 +248,7 @@ namespace Service.CreditHandler
                 balance.Amount -= total;
                 transaction.Offline = true;
                 transaction.StoredValueInfo = balance.ToAccountInfo();
+                transaction.TransactionId = transaction.TransactionId ?? OfflineId(transaction);
                 SaveSale(transaction);
                 repository.AddEvent("OfflineStoredValuePurchase", $"Account {balance.AccountId} card {number} amount {total:0.00} transaction {transaction.Id}");
                 return true;
@@ -359,7 +360,7 @@ namespace Service.CreditHandler
                 }
                 if (string.IsNullOrEmpty(transaction.TransactionId2))
                 {
-                    transaction.TransactionId2 = "OFFLINE-" + transaction.Id.ToString("N").Substring(0, 12).ToUpperInvariant();
+                    transaction.TransactionId2 = OfflineId(transaction);
                 }
                 transaction.TransactionId = transaction.TransactionId ?? transaction.TransactionId2;
                 SaveSale(transaction);
@@ -370,6 +371,12 @@ namespace Service.CreditHandler
             repository.UpsertOfflineSale(transaction.OfflineSale);
             transaction.Offline = true;
             return true;
+        }
+
+        // The id of a sale made offline, from the transaction's own id.
+        private static string OfflineId(TransactionData transaction)
+        {
+            return "OFFLINE-" + transaction.Id.ToString("N").Substring(0, 12).ToUpperInvariant();
         }
 
         private void RememberBalance(TransactionData transaction)

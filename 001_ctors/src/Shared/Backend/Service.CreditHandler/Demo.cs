@@ -140,15 +140,17 @@ namespace Service.CreditHandler
         private CreditHandlerTransactionStatus ChargeCard(TransactionData transaction)
         {
             CardData card = transaction.CardSwipes.FirstOrDefault();
-            string reason = card == null ? "No card data" : CardNumbers.GetDeclineReason(card, DateTime.Now);
+            decimal total = transaction.GetGrandTotal();
+            // A charge of 0.00 needs no card.
+            string reason = card == null ? (total == decimal.Zero ? null : "No card data") : CardNumbers.GetDeclineReason(card, DateTime.Now);
             if (reason != null)
             {
                 transaction.TransactionResult = "DECLINED " + reason;
                 return CreditHandlerTransactionStatus.Canceled;
             }
 
-            Approve(transaction, null, transaction.GetGrandTotal());
-            transaction.TransactionResult = "APPROVED card " + CardNumbers.Last4(CardNumbers.GetPan(card));
+            Approve(transaction, null, total);
+            transaction.TransactionResult = card == null ? "APPROVED no charge" : "APPROVED card " + CardNumbers.Last4(CardNumbers.GetPan(card));
             return CreditHandlerTransactionStatus.Approved;
         }
 

@@ -12,11 +12,6 @@ namespace Service.ShoppingCart
     // rounds them (one GetSaleTotal for both), so a sale made of them totals what the cart totals.
     public static class ShoppingCartExtensions
     {
-        public static ShoppingCartTotal GetShoppingCartTotal(this IEnumerable<ShoppingCartItem> items, IConfigurationService configurationService)
-        {
-            return GetShoppingCartTotal(items.ToSaleItems(), configurationService);
-        }
-
         public static List<SaleItem> ToSaleItems(this IEnumerable<ShoppingCartItem> items)
         {
             return ToSaleItems(items, new Dictionary<string, decimal>());

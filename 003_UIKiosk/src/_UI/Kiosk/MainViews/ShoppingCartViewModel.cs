@@ -398,18 +398,19 @@ public class ShoppingCartViewModel : ObservableObject
                     ShoppingCartItem promo = shoppingCartService.ShoppingCartPromotions.Where(x => x.Product.Code == item.Product.Code).FirstOrDefault();
                     if (promo != null)
                     {
-                        if (!CartItems.Contains(new CartItemViewModel(promo)))
+                        CartItemViewModel promoItem = new CartItemViewModel(promo);
+                        if (!CartItems.Contains(promoItem))
                         {
                             if (promo.Promotion.PromotionTypeId != PromotionTypes.ItemFamily)
                             {
                                 if (CartItems.Any(x => promo.Promotion.PromotionProducts.Any(y => y.ProductCode == x.Product.Code)))
                                 {
-                                    CartItems.Add(new CartItemViewModel(promo));
+                                    CartItems.Add(promoItem);
                                 }
                             }
                             else
                             {
-                                CartItems.Add(new CartItemViewModel(promo));
+                                CartItems.Add(promoItem);
                             }
                         }
                     }
@@ -535,7 +536,7 @@ public class ShoppingCartViewModel : ObservableObject
 
         ShowSnapshotViewModel snapVm = App.Current.Services.GetService<ShowSnapshotViewModel>();
 
-        ShoppingCartTotal cartTotal = shoppingCartService.GetShoppingCart().GetShoppingCartTotal(configuration);
+        ShoppingCartTotal cartTotal = shoppingCartService.GetShoppingCartTotal();
         Sale sale = new Sale()
         {
             SaleItems = shoppingCartService.ToSaleItems(),
