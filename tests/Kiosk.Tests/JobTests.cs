@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using DataModel;
 using Service.Configuration.Enums;
@@ -199,6 +200,12 @@ namespace Kiosk.Tests
         {
             using (var kiosk = new KioskHarness())
             {
+                // An unknown finger: the lookup fails and the home screen gets the focus back
+                var lookupFailed = Once<string>(h => kiosk.Session.SessionActivityDetected += (s, message) => { if (message.Contains("Fingerprint Lookup Failed")) h(s, message); });
+                kiosk.Fingers.ScanFingerprint("nobody's finger");
+                Wait(lookupFailed);
+                Assert.True(SpinWait.SpinUntil(() => kiosk.Activity<IIdleActivity>().IsFocused && !kiosk.Activity<IStoredValueActivity>().IsFocused, 5000));
+
                 var answer = kiosk.NextAccountAnswer();
                 kiosk.Scanner.ScanBarcode("SV1001");
 
@@ -415,6 +422,10 @@ namespace Kiosk.Tests
                 // RedeemPromoCodeViewModel: a scanned code is redeemed at once
                 var redeem = kiosk.Activity<IStoredValueRedeemPromoActivity>(true);
                 redeem.SetInfoTransaction(info);
+                var failure = Once<TransactionData>(h => redeem.RedeemPromoFailure += h);
+                redeem.Redeem("NOSUCHCODE");
+                Assert.Equal("Unknown promotion code", Wait(failure).TransactionResult);
+
                 redeem.BarcodeScanned += (s, code) => redeem.Redeem(code);
                 var success = Once<TransactionData>(h => redeem.RedeemPromoSuccess += h);
                 kiosk.Scanner.ScanBarcode("WELCOME5");
@@ -423,9 +434,10 @@ namespace Kiosk.Tests
                 Assert.Equal("5.00", redeemed.StoredValueInfo.Attributes["Redeemed_Credit"]);
                 Assert.Equal(25.00M, redeemed.StoredValueInfo.Balance);
 
-                var failure = Once<TransactionData>(h => redeem.RedeemPromoFailure += h);
-                redeem.Redeem("NOSUCHCODE");
-                Assert.Equal("Unknown promotion code", Wait(failure).TransactionResult);
+                // RedeemPromoCodeSuccessViewModel focuses the account; once it closes, the home screen has the focus
+                Assert.True(redeem.IsCompleted);
+                kiosk.Session.Complete(kiosk.Activity<IStoredValueActivity>(true));
+                Assert.True(kiosk.Activity<IIdleActivity>().IsFocused);
             }
         }
 
@@ -435,6 +447,14 @@ namespace Kiosk.Tests
             using (var kiosk = new KioskHarness())
             {
                 var info = kiosk.OpenAccount("SV1001");
+
+                // Scans that do not agree: the registration fails and ends, handing the focus back
+                var refused = kiosk.Activity<IStoredValueFingerprintRegistrationActivity>(true);
+                refused.SetInfoTransaction(info);
+                var failed = Once<string>(h => refused.FingerprintRegistrationFailure += h);
+                refused.RegisterFingerprint(new List<FingerprintData>(), string.Empty);
+                Wait(failed);
+                Assert.True(refused.IsCompleted && !refused.IsFocused);
 
                 // FingerprintRegistrationViewModel: four scans of one finger while the registration activity has the focus
                 var enrollment = new List<FingerprintData>();

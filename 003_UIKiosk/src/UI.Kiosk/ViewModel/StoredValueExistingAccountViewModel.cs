@@ -215,6 +215,7 @@ public class StoredValueExistingAccountViewModel : ObservableObject
         keboardViewModel.isEmptyTextboxAsDefault = true;
 
         NewRegisterPin = string.Empty;
+        NumberEntryForPasswords = string.Empty;
         EyeIcon = "/Ui.Kiosk;component/Images/hideEyeIcon.png" ;
         PinErrorTextVisibility = Visibility.Collapsed;
         if (creditHandlerService.Client is Demo)
@@ -335,11 +336,13 @@ public class StoredValueExistingAccountViewModel : ObservableObject
         {
             PinErrorText = languageService.GetValue("PIN_MISSING_ERROR");
             PinErrorTextVisibility = Visibility.Visible;
+            return;
         }
         else if (NewRegisterPin.Length < 6)
         {
             PinErrorText = languageService.GetValue("PIN_6_DIGITS");
             PinErrorTextVisibility = Visibility.Visible;
+            return;
         }
 
         else

@@ -338,12 +338,13 @@ namespace Ui.Kiosk
             {
                 PinErrorText = languageService.GetValue("PIN_MISSING_ERROR");
                 PinErrorTextVisibility = Visibility.Visible;
+                return;
             }
             else if (NewRegisterPin.Length < 6)
             {
                 PinErrorText = languageService.GetValue("PIN_6_DIGITS");
                 PinErrorTextVisibility = Visibility.Visible;
-
+                return;
             }
             else
             {

@@ -229,6 +229,11 @@ namespace Ui.Kiosk
                 {
                     sessionService.ActivityDetected(this, "StoredValueActivity - Fingerprint Lookup Failed");
                     logger.Warn("StoredValueActivity FingerprintScanned - FingerprintScanned - Successful scan, lookup, match failed");
+                    if (sender is IIdleActivity)
+                    {
+                        // Handed on from the home screen, where no account is open: the focus goes back
+                        sessionService.Complete(this);
+                    }
                 }
             }
             catch (Exception ex)

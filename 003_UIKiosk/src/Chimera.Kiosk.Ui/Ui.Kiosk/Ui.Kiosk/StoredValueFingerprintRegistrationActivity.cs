@@ -68,6 +68,7 @@ namespace Ui.Kiosk
                 var accountId = infoTransaction.StoredValueInfo.AccountId;
                 if (fingerprintService.EnrollFingerprint(accountId, accountId, enrollment) == null)
                 {
+                    Completed?.Invoke(this, EventArgs.Empty);
                     FingerprintRegistrationFailure?.Invoke(this, null);
                     return;
                 }
@@ -79,6 +80,7 @@ namespace Ui.Kiosk
             catch (Exception ex)
             {
                 logger.Error(ex, "StoredValueFingerprintRegistrationActivity RegisterFingerprint - Registration failed");
+                Completed?.Invoke(this, EventArgs.Empty);
                 FingerprintRegistrationFailure?.Invoke(this, null);
             }
         }
@@ -96,6 +98,7 @@ namespace Ui.Kiosk
             catch (Exception ex)
             {
                 logger.Error(ex, "StoredValueFingerprintRegistrationActivity UnregisterFingerprint - Removal failed");
+                Completed?.Invoke(this, EventArgs.Empty);
                 FingerprintRegistrationFailure?.Invoke(this, null);
             }
         }

@@ -96,6 +96,7 @@ namespace Ui.Kiosk
                 if (response.Status == CreditHandlerTransactionStatus.Success)
                 {
                     response.PropertyChanged -= Transaction_PropertyChanged;
+                    Completed?.Invoke(this, EventArgs.Empty);
                     RedeemPromoSuccess?.Invoke(this, response);
                 }
                 else if (response.Status == CreditHandlerTransactionStatus.Failed)

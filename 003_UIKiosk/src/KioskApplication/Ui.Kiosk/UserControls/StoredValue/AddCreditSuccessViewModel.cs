@@ -182,7 +182,7 @@ namespace Ui.Kiosk
 
         private void DialogTimedOut(DialogTimeoutMessage obj)
         {
-            WeakReferenceMessenger.Default.Send<DialogWindowMessage, string>(new DialogWindowMessage(),"ExitCreditReloadReceipt");
+            WeakReferenceMessenger.Default.Send(new DialogWindowMessage() { UserControlType = null, Notification = "ExitCreditReloadReceipt" });
             var manageActivity = sessionService.GetActivity<IStoredValueActivity>(true);
             sessionService.Complete(manageActivity );
         }
