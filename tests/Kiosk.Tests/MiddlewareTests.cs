@@ -133,8 +133,13 @@ namespace Kiosk.Tests
         {
             var (configuration, repository, service) = CreateService("", "DISCOVER-TEST");
             var productUpdate = new ManualResetEventSlim();
+            var advertisementUpdate = new ManualResetEventSlim();
             service.ProductUpdate += (sender, e) => productUpdate.Set();
+            service.AdvertisementUpdate += (sender, e) => advertisementUpdate.Set();
             Assert.Equal(DateTime.MinValue.ToUniversalTime(), service.LastProductUpdate);
+            // What the kiosk holds from before: a locked water, and a product and a banner the back office no longer has
+            repository.UpsertProducts(new List<Product> { new Product { Code = "1001", Name = "Water", Price = 1.00m, TempLock = true }, new Product { Code = "9999", Name = "Gone", Price = 3.00m } });
+            repository.UpsertAdvertisement(new Advertisement { Id = 99, Title = "Old banner", DataFileGuid = "old" });
 
             service.Start();
 
@@ -146,7 +151,10 @@ namespace Kiosk.Tests
             Assert.Equal(1.50m, water.Price);
             Assert.Equal("Cooler", water.Area);
             Assert.Equal("0123,0456", water.Barcodes);
+            Assert.True(water.TempLock);
             Assert.Equal(2, repository.GetProducts().Count);
+            Assert.True(advertisementUpdate.Wait(20000));
+            Assert.Empty(repository.GetAdvertisements());
             Assert.Equal(string.Empty, repository.GetProduct("2001").Category);   // sent without a category
             var promotion = Assert.Single(repository.GetPromotions());
             Assert.Equal("1001", Assert.Single(promotion.PromotionProducts).ProductCode);

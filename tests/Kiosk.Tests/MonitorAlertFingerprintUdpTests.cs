@@ -85,9 +85,13 @@ namespace Kiosk.Tests
             Assert.False(repository.GetProduct("CHIPS").TempLock);
             Assert.Contains(repository.GetUnpostedMessages(), m => m.Subject == "TemperatureLock");
 
+            // After a restart the monitor is still locked, so the operator can unlock it
+            var restarted = new TemperatureMonitorService(deviceService, config, repository);
+            Assert.Equal(new[] { 2 }, restarted.TemperatureMonitors.Where(m => m.Locked).Select(m => m.Id));
+
             config.SaveToDB(SettingNames.DEVICES_SENSORBOARDTEMPERATURES, ",38");
-            monitorService.ResetTempSensorLock(2);
-            Assert.False(monitorService.TemperatureMonitors.Single(m => m.Id == 2).Locked);
+            restarted.ResetTempSensorLock(2);
+            Assert.False(restarted.TemperatureMonitors.Single(m => m.Id == 2).Locked);
             Assert.False(repository.GetProduct("MILK").TempLock);
         }
 

@@ -69,7 +69,7 @@ namespace Kiosk.Tests
             try { File.Delete(dbFile); } catch (IOException) { }
         }
 
-        private SessionService StartSession(int tickMilliseconds, int sessionTicks, int idleTicks)
+        private SessionService StartSession(int tickMilliseconds, int sessionTicks, int idleTicks, bool stopFirst = false)
         {
             config.SaveToDB(SettingNames.SESSION_TICKMILLISECONDS, tickMilliseconds.ToString());
             config.SaveToDB(SettingNames.SESSION_TIMEOUTSECONDS, sessionTicks.ToString());
@@ -80,6 +80,10 @@ namespace Kiosk.Tests
             session.IdleActivity = idle;
             session.AddActivity(first);
             session.AddActivity(second);
+            if (stopFirst)
+            {
+                session.Stop();
+            }
             session.Start();
             return session;
         }
@@ -145,20 +149,32 @@ namespace Kiosk.Tests
         }
 
         [Fact]
-        public void ResetActivitiesCompletesEveryUnfinishedActivityAndFocusesIdle()
+        public void StopLeavesNoActivityFocused_UntilResetActivitiesCompletesTheRestAndFocusesIdle()
         {
-            var session = StartSession(1000, 60, 600);
+            // MainViewModel's out-of-service lock may come before IocContainer's task starts the session
+            var session = StartSession(20, 25, 2, stopFirst: true);
+            Assert.Null(session.CurrentActivity);
+            Assert.Equal(0, idle.Focused);
+
             session.GetActivity<IFirstActivity>(true);
             session.GetActivity<ISecondActivity>(true);
+            session.Stop();
+            Assert.Null(session.CurrentActivity);
+            Assert.True(first.IsCompleted && second.IsCompleted);
+            session.ActivityDetected(this, "KeyDown");
+            Thread.Sleep(200);   // 10 ticks: no idle timeout brings Idle back
+            Assert.Equal(0, idle.Focused);
 
+            session.GetActivity<IFirstActivity>(true);
+            session.GetActivity<ISecondActivity>(true);
             session.ResetActivities();
 
             Assert.True(first.IsCompleted);
             Assert.True(second.IsCompleted);
-            Assert.Equal(1, first.Unfocused);
-            Assert.Equal(1, second.Unfocused);
+            Assert.Equal(2, first.Unfocused);
+            Assert.Equal(2, second.Unfocused);
             Assert.True(idle.IsFocused);
-            Assert.Equal(2, idle.Focused);
+            Assert.Equal(1, idle.Focused);
         }
     }
 }

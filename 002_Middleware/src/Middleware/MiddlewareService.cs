@@ -256,7 +256,7 @@ namespace Service.Middleware
             var buttons = client.GetDisplayograms(null, name).Where(d => !string.IsNullOrEmpty(d.ProductCode))
                 .GroupBy(d => d.ProductCode).ToDictionary(g => g.Key, g => g.First().Position.ToString());
 
-            repository.UpsertProducts(products.Select(p => new Product
+            repository.ReplaceProducts(products.Select(p => new Product
             {
                 Id = p.Id,
                 Code = p.Code,
@@ -313,12 +313,12 @@ namespace Service.Middleware
                 return;
             }
 
-            foreach (var ad in advertisements)
+            repository.ReplaceAdvertisements(advertisements.Select(ad =>
             {
                 FetchDataFile(ad.DataFileGuid);
                 AdvertisementTypes type;
                 Enum.TryParse(ad.AdvertisementType, true, out type);
-                repository.UpsertAdvertisement(new Advertisement
+                return new Advertisement
                 {
                     Id = ad.Id,
                     Title = ad.Title,
@@ -331,8 +331,8 @@ namespace Service.Middleware
                     ScreenSaver = ad.ScreenSaver,
                     FullScreen = ad.FullScreen,
                     ShowTitle = ad.ShowTitle
-                });
-            }
+                };
+            }).ToList());
             AdvertisementUpdate?.Invoke(this, EventArgs.Empty);
         }
 

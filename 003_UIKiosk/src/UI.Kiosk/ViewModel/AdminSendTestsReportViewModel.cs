@@ -208,6 +208,7 @@ namespace Ui.Kiosk
             EmailAddressText = languageService.GetValue("ENTER_EMAIL");
             SendReportText = languageService.GetValue("SEND_REPORT");
             CancelText = languageService.GetValue("CANCEL");
+            CreateReport();
         }
 
         private void ViewUnloaded()

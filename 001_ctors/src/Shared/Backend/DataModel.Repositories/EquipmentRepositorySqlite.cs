@@ -104,6 +104,13 @@ CREATE TABLE IF NOT EXISTS AccountFingerprints (Id INTEGER PRIMARY KEY AUTOINCRE
                     P("@deposit", x.Deposit), P("@discount", x.Discount), P("@fee", x.Fee), P("@description", x.Description) });
         }
 
+        // The products are the given ones: the others go, and one that stays keeps its TempLock.
+        public void ReplaceProducts(List<Product> products)
+        {
+            DeleteAllBut("Products", "Code", products.Select(p => p.Code));
+            UpsertProducts(products);
+        }
+
         public void SetTempLock(string area, bool tempLock)
         {
             Execute("UPDATE Products SET TempLock = @tempLock WHERE Area = @area", ("@tempLock", tempLock), ("@area", area));
@@ -213,6 +220,12 @@ CREATE TABLE IF NOT EXISTS AccountFingerprints (Id INTEGER PRIMARY KEY AUTOINCRE
             {
                 Execute("UPDATE DataFiles SET LastAccessed = @lastAccessed WHERE Id = @id", ("@lastAccessed", advertisement.DataFile.LastAccessed), ("@id", advertisement.DataFile.Id));
             }
+        }
+
+        public void ReplaceAdvertisements(List<Advertisement> advertisements)
+        {
+            DeleteAllBut("Advertisements", "Id", advertisements.Select(a => a.Id.ToString()));
+            advertisements.ForEach(UpsertAdvertisement);
         }
 
         public DataFile GetDataFile(string id)
@@ -487,6 +500,16 @@ CREATE TABLE IF NOT EXISTS AccountFingerprints (Id INTEGER PRIMARY KEY AUTOINCRE
             using (SqliteCommand command = Command(connection, sql, parameters))
             {
                 command.ExecuteNonQuery();
+            }
+        }
+
+        // Deletes the rows of the table whose key is not among the kept ones.
+        private void DeleteAllBut(string table, string key, IEnumerable<string> kept)
+        {
+            var keep = new HashSet<string>(kept);
+            foreach (string gone in Query($"SELECT {key} FROM {table}", r => Convert.ToString(r.GetValue(0), CultureInfo.InvariantCulture)).Where(k => !keep.Contains(k)))
+            {
+                Execute($"DELETE FROM {table} WHERE {key} = @key", ("@key", gone));
             }
         }
 

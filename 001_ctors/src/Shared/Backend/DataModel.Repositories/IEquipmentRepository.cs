@@ -14,6 +14,7 @@ namespace DataModel.Repositories
         List<Product> GetProducts();
         Product GetProduct(string code);
         void UpsertProducts(List<Product> products);
+        void ReplaceProducts(List<Product> products);
         void SetTempLock(string area, bool tempLock);
 
         List<Promotion> GetPromotions();
@@ -24,6 +25,7 @@ namespace DataModel.Repositories
 
         List<Advertisement> GetAdvertisements();
         void UpsertAdvertisement(Advertisement advertisement);
+        void ReplaceAdvertisements(List<Advertisement> advertisements);
         DataFile GetDataFile(string id);
         void UpsertDataFile(DataFile dataFile);
 

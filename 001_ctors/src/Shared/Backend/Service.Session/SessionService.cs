@@ -27,6 +27,7 @@ namespace Service.Session
         private int sessionTimeout;
         private int idleTimeout;
         private bool counting;
+        private volatile bool stopped;   // ended by Stop: nothing has the focus until something focuses again
 
         public event EventHandler ServiceStarted;
         public event EventHandler SessionTimeout;
@@ -61,7 +62,13 @@ namespace Service.Session
             idleTimeout = configurationService.GetValue(SettingNames.SESSION_IDLETIMEOUTSECONDS, 120);
             int tick = configurationService.GetValue(SettingNames.SESSION_TICKMILLISECONDS, 1000);
 
-            ResetActivities();
+            lock (focusLock)
+            {
+                if (!stopped)
+                {
+                    ResetActivities();
+                }
+            }
             timer = new Timer(Tick, null, tick, tick);
 
             logger.Info($"SessionService Start - session timeout {sessionTimeout}, idle timeout {idleTimeout} ({tick} ms ticks)");
@@ -69,12 +76,16 @@ namespace Service.Session
         }
 
         /// <summary>
-        /// Ends the customer session (back to Idle) and stops the counters until the next activity or focus change.
+        /// Ends the session with no activity focused, and stops the counters, until something focuses again.
         /// </summary>
         public void Stop()
         {
             logger.Info("SessionService Stop");
-            ResetActivities();
+            lock (focusLock)
+            {
+                stopped = true;
+                EndActivities();
+            }
             lock (counterLock)
             {
                 counting = false;
@@ -132,18 +143,24 @@ namespace Service.Session
             lock (focusLock)
             {
                 logger.Info("SessionService ResetActivities - returning to Idle");
-                if (current != null)
-                {
-                    Run(current.Unfocus, current, "Unfocus");
-                    current = null;
-                }
-                foreach (ISessionActivity activity in activities.Where(a => !a.IsCompleted))
-                {
-                    Run(activity.Complete, activity, "Complete");
-                }
-                history.Clear();
+                EndActivities();
                 FocusActivity(IdleActivity);
             }
+        }
+
+        // Called holding focusLock: the focused activity loses the focus and every unfinished one completes.
+        private void EndActivities()
+        {
+            if (current != null)
+            {
+                Run(current.Unfocus, current, "Unfocus");
+                current = null;
+            }
+            foreach (ISessionActivity activity in activities.Where(a => !a.IsCompleted))
+            {
+                Run(activity.Complete, activity, "Complete");
+            }
+            history.Clear();
         }
 
         /// <summary>
@@ -183,6 +200,7 @@ namespace Service.Session
             }
 
             logger.Info($"SessionService Focus - {target.GetType().Name}");
+            stopped = false;
             history.Remove(target);
             history.Add(target);
             current = target;
@@ -201,7 +219,7 @@ namespace Service.Session
             {
                 CurrentSessionCounter = sessionTimeout;
                 CurrentIdleTimerCounter = idleTimeout;
-                counting = true;
+                counting = !stopped;
             }
         }
 

@@ -55,6 +55,10 @@ namespace Service.TemperatureMonitor
             monitors = Enumerable.Range(1, MonitorCount)
                 .Select(id => configured.FirstOrDefault(m => m.Id == id) ?? new TemperatureMonitor { Id = id })
                 .ToList();
+
+            // The products keep their lock over a restart: a monitor whose areas hold locked products starts locked.
+            List<string> lockedAreas = repository.GetProducts().Where(p => p.TempLock).Select(p => p.Area).ToList();
+            monitors.ForEach(m => m.Locked = m.AreaNames.Any(lockedAreas.Contains));
         }
 
         public void Start()
