@@ -152,7 +152,7 @@ namespace Kiosk.Tests
         public void StopLeavesNoActivityFocused_UntilResetActivitiesCompletesTheRestAndFocusesIdle()
         {
             // MainViewModel's out-of-service lock may come before IocContainer's task starts the session
-            var session = StartSession(20, 25, 2, stopFirst: true);
+            var session = StartSession(20, 500, 2, stopFirst: true);
             Assert.Null(session.CurrentActivity);
             Assert.Equal(0, idle.Focused);
 
