@@ -76,9 +76,10 @@ namespace Kiosk.Tests
             return JsonNode.Parse(File.ReadAllText(dataFile))[list];
         }
 
-        private (ConfigurationService, EquipmentRepositorySqlite, MiddlewareService) CreateService(string apiKey, string name)
+        private (ConfigurationService, EquipmentRepositorySqlite, MiddlewareService) CreateService(string apiKey, string name, params Product[] stored)
         {
             var repository = new EquipmentRepositorySqlite($"Data Source={Path.Combine(folder, "kiosk.sqlite")}");
+            repository.UpsertProducts(stored.ToList());
             var configuration = new ConfigurationService("DISCOVER-TEST", repository);
             configuration.SaveToDB(SettingNames.MIDDLEWARE_MIDDLEWAREURI, url);
             configuration.SaveToDB(SettingNames.MIDDLEWARE_MIDDLEWAREAPIKEY, apiKey);
@@ -86,6 +87,7 @@ namespace Kiosk.Tests
             configuration.SaveToDB(SettingNames.MIDDLEWARE_HEARTBEATINTERVALSECONDS, "0.1");
             configuration.SaveToDB(SettingNames.MIDDLEWARE_POSTINTERVALSECONDS, "0.1");
             configuration.SaveToDB(SettingNames.MIDDLEWARE_UPDATEINTERVALSECONDS, "3600");
+            configuration.SaveToDB(SettingNames.TEMPERATUREMONITOR_MONITORS, "[{'Id':1,'Areas':'Cooler','Max':41}]");
             var deviceService = new DeviceService();
             var temperatureMonitorService = new TemperatureMonitorService(deviceService, configuration, repository);
             var creditHandlerService = new CreditHandlerService(deviceService, configuration, repository);
@@ -131,14 +133,16 @@ namespace Kiosk.Tests
         [Fact]
         public void ProvisioningGrantsAKeyThenProductsFillTheRepository()
         {
-            var (configuration, repository, service) = CreateService("", "DISCOVER-TEST");
+            // What the kiosk holds from before: a Cooler locked over a granola the back office has moved out of it,
+            // a product and a banner the back office no longer has
+            var (configuration, repository, service) = CreateService("", "DISCOVER-TEST",
+                new Product { Code = "2001", Name = "Granola", Price = 1.75m, Area = "Cooler", TempLock = true },
+                new Product { Code = "9999", Name = "Gone", Price = 3.00m, Area = "Cooler", TempLock = true });
             var productUpdate = new ManualResetEventSlim();
             var advertisementUpdate = new ManualResetEventSlim();
             service.ProductUpdate += (sender, e) => productUpdate.Set();
             service.AdvertisementUpdate += (sender, e) => advertisementUpdate.Set();
             Assert.Equal(DateTime.MinValue.ToUniversalTime(), service.LastProductUpdate);
-            // What the kiosk holds from before: a locked water, and a product and a banner the back office no longer has
-            repository.UpsertProducts(new List<Product> { new Product { Code = "1001", Name = "Water", Price = 1.00m, TempLock = true }, new Product { Code = "9999", Name = "Gone", Price = 3.00m } });
             repository.UpsertAdvertisement(new Advertisement { Id = 99, Title = "Old banner", DataFileGuid = "old" });
 
             service.Start();
@@ -151,7 +155,8 @@ namespace Kiosk.Tests
             Assert.Equal(1.50m, water.Price);
             Assert.Equal("Cooler", water.Area);
             Assert.Equal("0123,0456", water.Barcodes);
-            Assert.True(water.TempLock);
+            Assert.True(water.TempLock);   // added to the locked Cooler
+            Assert.False(repository.GetProduct("2001").TempLock);
             Assert.Equal(2, repository.GetProducts().Count);
             Assert.True(advertisementUpdate.Wait(20000));
             Assert.Empty(repository.GetAdvertisements());

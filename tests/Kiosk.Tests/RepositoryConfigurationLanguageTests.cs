@@ -48,7 +48,7 @@ namespace Kiosk.Tests
 
             repository = new EquipmentRepositorySqlite(connectionString);
             Product product = repository.GetProduct("P1");
-            Assert.Equal(("Cola Zero", 1.5M, "0123", true), (product.Name, product.Price, product.Barcodes, product.TempLock));
+            Assert.Equal(("Cola Zero", 1.5M, "0123", false), (product.Name, product.Price, product.Barcodes, product.TempLock));
             Assert.Single(repository.GetProducts());
 
             Sale sale = Assert.Single(repository.GetUnpostedSales());

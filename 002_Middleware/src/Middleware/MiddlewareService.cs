@@ -264,6 +264,7 @@ namespace Service.Middleware
                 Price = p.Price,
                 Barcodes = p.Barcodes ?? string.Empty,
                 HotButton = string.IsNullOrEmpty(p.HotButton) && buttons.ContainsKey(p.Code) ? buttons[p.Code] : p.HotButton,
+                TempLock = temperatureMonitorService.TemperatureMonitors.Any(m => m.Locked && m.AreaNames.Contains(areas.ContainsKey(p.Code) ? areas[p.Code] : p.Area)),
                 Area = areas.ContainsKey(p.Code) ? areas[p.Code] : p.Area,
                 Category = p.Category ?? string.Empty,
                 TaxRate = p.TaxRate,

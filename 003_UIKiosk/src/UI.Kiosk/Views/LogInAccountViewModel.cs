@@ -384,6 +384,10 @@ namespace Ui.Kiosk
         private void Cancel()
         {
             sessionService.Complete(storedValueActivity);
+            if (isCheckout)
+            {
+                sessionService.Complete(sessionService.GetActivity<ICheckoutActivity>(), null);
+            }
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
             {
                 UserControlType = null,

@@ -97,14 +97,14 @@ CREATE TABLE IF NOT EXISTS AccountFingerprints (Id INTEGER PRIMARY KEY AUTOINCRE
                 @"INSERT INTO Products (Code, Id, Name, Price, Barcodes, HotButton, TempLock, Area, Category, TaxRate, Deposit, Discount, Fee, Description)
                   VALUES (@code, @id, @name, @price, @barcodes, @hotButton, @tempLock, @area, @category, @taxRate, @deposit, @discount, @fee, @description)
                   ON CONFLICT(Code) DO UPDATE SET Id = excluded.Id, Name = excluded.Name, Price = excluded.Price, Barcodes = excluded.Barcodes,
-                  HotButton = excluded.HotButton, Area = excluded.Area, Category = excluded.Category, TaxRate = excluded.TaxRate,
+                  HotButton = excluded.HotButton, TempLock = excluded.TempLock, Area = excluded.Area, Category = excluded.Category, TaxRate = excluded.TaxRate,
                   Deposit = excluded.Deposit, Discount = excluded.Discount, Fee = excluded.Fee, Description = excluded.Description",
                 x => new[] { P("@code", x.Code), P("@id", x.Id), P("@name", x.Name), P("@price", x.Price), P("@barcodes", x.Barcodes ?? ""),
                     P("@hotButton", x.HotButton), P("@tempLock", x.TempLock), P("@area", x.Area), P("@category", x.Category), P("@taxRate", x.TaxRate),
                     P("@deposit", x.Deposit), P("@discount", x.Discount), P("@fee", x.Fee), P("@description", x.Description) });
         }
 
-        // The products are the given ones: the others go, and one that stays keeps its TempLock.
+        // The products are the given ones: the others go, and each takes its given TempLock.
         public void ReplaceProducts(List<Product> products)
         {
             DeleteAllBut("Products", "Code", products.Select(p => p.Code));
