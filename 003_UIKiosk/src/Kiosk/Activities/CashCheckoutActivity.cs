@@ -166,8 +166,7 @@ namespace Ui.Kiosk
 		public void Checkout()
 		{
 			var clientCredit = this.UCBMonitorService.Credit;
-			var totals = this.shoppingCartService.GetShoppingCartTotal();
-			var cartTotal = totals.Total - totals.TieredDiscount; // the cash price
+			var cartTotal = this.shoppingCartService.GetShoppingCartTotal().CashTotal;
 
 			this.Unfocus();
 

@@ -157,8 +157,7 @@ namespace Ui.Kiosk
 
         private void CashCheckoutActivity_BillInserted(object sender, TransactionData e)
         {
-            ShoppingCartTotal totals = shoppingCartService.GetShoppingCartTotal();
-            decimal cashTotal = totals.Total - totals.TieredDiscount;
+            decimal cashTotal = shoppingCartService.GetShoppingCartTotal().CashTotal;
             cartTotal = cashTotal.ToString("c");
             ucbTotal = cashCheckoutActivity.GetAvailableCredit().ToString("c");
             Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -184,8 +183,7 @@ namespace Ui.Kiosk
         {
             CashWarningVisible = Visibility.Collapsed;
             CashPurchaseVisible = Visibility.Visible;
-            ShoppingCartTotal totals = shoppingCartService.GetShoppingCartTotal();
-            decimal cashTotal = totals.Total - totals.TieredDiscount;
+            decimal cashTotal = shoppingCartService.GetShoppingCartTotal().CashTotal;
             cartTotal = cashTotal.ToString("c");
             ucbTotal = cashCheckoutActivity.GetAvailableCredit().ToString("c");
             BalanceMessage = languageService.GetValue("CART_TOTAL") + " " + cartTotal;

@@ -9,5 +9,8 @@ namespace Service.ShoppingCart
         public decimal TotalDeposits { get; set; }
         public decimal Total { get; set; }
         public decimal TieredDiscount { get; set; }
+
+        // What a cash payer pays: the card price less the tiered discount.
+        public decimal CashTotal => Total - TieredDiscount;
     }
 }
