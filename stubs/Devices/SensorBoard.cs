@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Service.Configuration;
@@ -7,10 +8,13 @@ namespace Service.Device
 {
     // Stands in for the kiosk's sensor board (door and temperature sensors). Its temperatures (°F) are read from the
     // setting DEVICES_SENSORBOARDTEMPERATURES at each call, one value per sensor from #1, comma separated; an empty
-    // value is a sensor that gives none.
+    // value is a sensor that gives none. There is no door here: DoorOpened and DoorClosed are never raised.
     public class SensorBoard : StandInDevice, ISensorBoard
     {
         private readonly IConfigurationService configurationService;
+
+        public event EventHandler DoorOpened;
+        public event EventHandler DoorClosed;
 
         public SensorBoard(IConfigurationService configurationService)
         {

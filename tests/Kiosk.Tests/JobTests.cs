@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -130,14 +131,26 @@ namespace Kiosk.Tests
                 Assert.Equal("GetInfoSuccess", answer);
                 Assert.Equal(StoredValueTransactionType.LoginAccountForCheckout, account.StoredValueInfo.StoredValueTransactionType);
 
-                // CheckoutProcessingStoredValueViewModel (isCheckOutWithStoredValueLogin)
-                var paid = kiosk.NextCheckout();
-                kiosk.Activity<ICheckoutActivity>(true).CheckOutWithLogin(account);
+                // CheckoutProcessingStoredValueViewModel (isCheckOutWithStoredValueLogin): a listener that comes later, from
+                // another thread; the checkout waits for it before it submits
+                var checkout = kiosk.Activity<ICheckoutActivity>(true);
+                var late = new TaskCompletionSource<TransactionData>(TaskCreationOptions.RunContinuationsAsynchronously);
+                Task.Run(() => { Thread.Sleep(300); checkout.CheckoutSuccess += (s, e) => late.TrySetResult(e); });
+                checkout.CheckOutWithLogin(account);
 
-                var transaction = Wait(paid);
+                var transaction = Wait(late.Task);
                 Assert.Equal(CreditHandlerTransactionStatus.Approved, transaction.Status);
                 Assert.Equal(17.00M, transaction.StoredValueInfo.Balance);
                 Assert.Equal(PaymentTypes.StoredValueCard, Assert.Single(kiosk.Repository.GetUnpostedSales()).PaymentTypeId);
+
+                // The view model listens as it loads, then checks out: no wait
+                kiosk.FillCart(1.00M);
+                checkout = kiosk.Activity<ICheckoutActivity>(true);
+                var paid = Once<TransactionData>(h => checkout.CheckoutSuccess += h);
+                var started = Stopwatch.StartNew();
+                checkout.CheckOutWithLogin(account);
+                Assert.True(started.Elapsed < TimeSpan.FromSeconds(5));
+                Assert.Equal(16.00M, Wait(paid).StoredValueInfo.Balance);
             }
         }
 
@@ -236,7 +249,33 @@ namespace Kiosk.Tests
                 Assert.Equal("GetInfoSuccess", Wait(signedIn).Event);
                 Assert.Equal("DA100001", account.Transaction.StoredValueInfo.AccountId);
                 Assert.Equal(20.00M, account.Transaction.StoredValueInfo.Balance);
+
+                // A search answered after a newer one: its late answer is not reported as the newer one's
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_RESPONSEDELAYMILLISECONDS, "600");
+                account.AccountSearch(new AccountInfo { SearchEntry = "ann@example.com", PinNumber = "999999", StoredValueTransactionType = StoredValueTransactionType.Credit }, true);
+                var staleAnswered = StatusSet(account.Transaction);
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_RESPONSEDELAYMILLISECONDS, "0");
+                var newer = kiosk.NextAccountAnswer();
+                account.AccountSearch(new AccountInfo { SearchEntry = "ann@example.com", PinNumber = "123456", StoredValueTransactionType = StoredValueTransactionType.Credit }, true);
+                Assert.Equal("GetInfoSuccess", Wait(newer).Event);
+                var late = kiosk.NextAccountAnswer();
+                Wait(staleAnswered);
+                Assert.False(late.IsCompleted);
+
+                // The activity completed (a session timeout) while a search is pending: the answer comes to no one
+                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_RESPONSEDELAYMILLISECONDS, "300");
+                account.AccountSearch(new AccountInfo { SearchEntry = "ann@example.com", PinNumber = "123456", StoredValueTransactionType = StoredValueTransactionType.Credit }, true);
+                var pendingAnswered = StatusSet(account.Transaction);
+                kiosk.Session.Complete(account);
+                Wait(pendingAnswered);
+                Assert.False(late.IsCompleted);
             }
+        }
+
+        // Completes once the transaction's Status is set, after the handlers subscribed before it
+        private static Task<object> StatusSet(TransactionData transaction)
+        {
+            return Once(h => transaction.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TransactionData.Status)) h(s, EventArgs.Empty); });
         }
 
         [Fact]
@@ -285,10 +324,16 @@ namespace Kiosk.Tests
                 Assert.Equal("GetInfoFailure", failure);
                 Assert.Equal(StoredValueTransactionType.ExistingAccount, found.StoredValueInfo.StoredValueTransactionType);
 
-                // StoredValueManageProcessingViewModel, then StoredValueExistingAccountViewModel.Register with the right PIN
+                // StoredValueManageProcessingViewModel, then StoredValueExistingAccountViewModel.Register: the account's PIN is
+                // not given out, the typed one goes with the link, which refuses a wrong one
+                Assert.Null(found.StoredValueInfo.PinNumber);
                 found.StoredValueInfo.Barcode = found.Barcode;
-                Assert.Equal("123456", found.StoredValueInfo.PinNumber);
+                found.StoredValueInfo.PinNumber = "999999";
                 found.StoredValueInfo.StoredValueTransactionType = StoredValueTransactionType.AddExistingAccount;
+                var wrongPin = kiosk.NextAccountAnswer();
+                account.AccountSearch(found.StoredValueInfo, false);
+                Assert.Equal("GetInfoFailure", Wait(wrongPin).Event);
+                found.StoredValueInfo.PinNumber = "123456";
                 var linked = kiosk.NextAccountAnswer();
                 account.AccountSearch(found.StoredValueInfo, false);
                 Assert.Equal("GetInfoSuccess", Wait(linked).Event);
@@ -362,6 +407,11 @@ namespace Kiosk.Tests
             using (var kiosk = new KioskHarness())
             {
                 var info = kiosk.OpenAccount("SV1001");
+
+                // The screen left before any cash (as the session completes it on a timeout): nothing to save
+                var left = kiosk.Activity<IStoredValueCashReloadActivity>(true);
+                left.Complete();
+                Assert.Empty(kiosk.Repository.GetUncollectedBills());
 
                 // AddCashViewModel.ViewLoaded
                 var reload = kiosk.Activity<IStoredValueCashReloadActivity>(true);
@@ -538,6 +588,37 @@ namespace Kiosk.Tests
                 Assert.Equal(typeof(IBarcodeScanner), result.DeviceType);
                 Assert.Contains(true, result.Results);
                 Assert.Contains("Scan Returned: 012345678905", result.Results);
+
+                // The door sensor: the door state is reported with the temperatures
+                var board = new DoorSensorBoard();
+                var devices = new DeviceService();
+                devices.AddDevice(board);
+                devices.AddDevice(new MockBarcodeScanner());
+                devices.AddDevice(new MockMagneticStripeReader());
+                devices.AddDevice(new MockBillValidator());
+                devices.AddDevice(new MockFingerprintScanner());
+                var doorTests = new DeviceTestsActivity(kiosk.Session, devices);
+                doorTests.Focus();
+                var door = Once<DeviceTestResult>(h => doorTests.TestPerformed += h);
+                board.Open();
+                Assert.Equal("OPENED", Wait(door).Results[0]);
+            }
+        }
+
+        // A sensor board whose door the test opens
+        private class DoorSensorBoard : MockDevice, ISensorBoard
+        {
+            public event EventHandler DoorOpened;
+            public event EventHandler DoorClosed;
+
+            public Dictionary<int, decimal?> GetTemperatures(Dictionary<int, decimal?> temperatures)
+            {
+                return temperatures;
+            }
+
+            public void Open()
+            {
+                DoorOpened?.Invoke(this, EventArgs.Empty);
             }
         }
     }

@@ -377,7 +377,7 @@ namespace Ui.Kiosk
             CancelCommand = new RelayCommand(Cancel);
             RegisterCommand = new RelayCommand(Register);
             PinVisibleCommand = new RelayCommand(PinVisible);
-            propertyInfos = typeof(NewAccountRegistrationViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            propertyInfos = typeof(NewAccountRegistrationViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
             phoneNumberValidator = new PhoneAttribute();
             emailValidator = new EmailAddressAttribute();
             transaction = new TransactionData();
@@ -497,7 +497,7 @@ namespace Ui.Kiosk
         {
             foreach (PropertyInfo info in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == info.Name)
+                if (SelectedTextBox.ToUpper() == info.Name.ToUpper())
                 {
                     SelectedTextBox = info.Name;
                 }

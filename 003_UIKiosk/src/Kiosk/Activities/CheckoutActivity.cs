@@ -335,8 +335,11 @@ namespace Ui.Kiosk
 		/// </summary>
 		public void Checkout()
 		{
-			this.listenerRegister.Reset();
-			this.listenerTimeout = true;
+			lock (this.checkoutLock)
+			{
+				this.listenerRegister.Reset();
+				this.listenerTimeout = true;
+			}
 			this.canCheckout = false;
 
 			this.sessionService.ActivityDetected(this, "Checkout");
@@ -366,8 +369,12 @@ namespace Ui.Kiosk
 
 		public void CheckOutWithLogin(TransactionData accountInfo)
 		{
-			this.listenerRegister.Reset();
-			this.listenerTimeout = true;
+			lock (this.checkoutLock)
+			{
+				this.listenerRegister.Reset();
+				// The processing screen that checks out with a login listens before it calls
+				this.listenerTimeout = this.checkoutSuccess == null;
+			}
 			this.canCheckout = false;
 
 			this.Transaction.StoredValueInfo = accountInfo.StoredValueInfo;
@@ -388,7 +395,10 @@ namespace Ui.Kiosk
 			// Begin Listening For Transaction Status Updates
 			this.Transaction.PropertyChanged += this.Transaction_PropertyChanged;
 
-
+			if (this.listenerTimeout)
+			{
+				this.listenerRegister.WaitOne(10000);
+			}
 			if (this.listenerTimeout)
 			{
 				logger.Error($"Listener timed out, nothing was registered to consume result of transaction in alloted 10 seconds");

@@ -107,7 +107,7 @@ namespace Ui.Kiosk
             RegisterCommand = new RelayCommand(Register);
             ForgetPinCommand = new RelayCommand(ForgetPin);
             LanguageLoads();
-            propertyInfos = typeof(ForgetPinViewModel).GetProperties(BindingFlags.Public | BindingFlags.Static);
+            propertyInfos = typeof(ForgetPinViewModel).GetProperties(BindingFlags.Public | BindingFlags.Instance);
             phoneNumberValidator = new PhoneAttribute();
             emailValidator = new EmailAddressAttribute();
         }
@@ -154,7 +154,7 @@ namespace Ui.Kiosk
         {
             foreach (PropertyInfo property in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == property.Name)
+                if (SelectedTextBox.ToUpper() == property.Name.ToUpper())
                 {
                     SelectedTextBox = property.Name;
                 }

@@ -28,8 +28,8 @@ public partial class ForgetPinControl : UserControl
     private void OpenKeyboard(KeyboardWindowMessage m)
     {
         var lblWatermarkTextBlock = new TextBlock();
-        var control = new NewTextBoxControl { Name = m.TextBoxName };
-        if (control.Content is Grid grid) lblWatermarkTextBlock = grid.Children[0] as TextBlock;
+        var control = FindName(m.TextBoxName) as NewTextBoxControl;
+        if (control?.Content is Grid grid && grid.Children[0] is TextBlock textBlock) lblWatermarkTextBlock = textBlock;
 
         if (m.isKeyboardOpen)
         {

@@ -32,14 +32,11 @@ namespace Ui.Kiosk
         {
             TextBlock tbControl = new TextBlock();
 
-            NewTextBoxControl control = new NewTextBoxControl()
-            {
-                Name = m.TextBoxName,
-            };
+            NewTextBoxControl control = FindName(m.TextBoxName) as NewTextBoxControl;
 
-            if (control.Content is Grid registrationText)
+            if (control?.Content is Grid registrationText && registrationText.Children[0] is TextBlock textBlock)
             {
-                tbControl = registrationText.Children[0] as TextBlock;
+                tbControl = textBlock;
             }
 
             if (m.isKeyboardOpen)

@@ -91,7 +91,7 @@ namespace Ui.Kiosk
             }
             else
             {
-                videoFrame = null;
+                VideoFrame = null;
 
             }
         }
@@ -139,18 +139,18 @@ namespace Ui.Kiosk
                             snapshotViewModel.SnapshotGuid = imageFile.Id;
                             equipmentRepository.UpsertDataFile(imageFile);
                         }
+                        WeakReferenceMessenger.Default.Send(new DialogWindowMessage
+                        {
+                            UserControlType = typeof(ShowSnapshotControl),
+                            DialogTimeout = new DialogTimeoutMessage { Name = "DisplaySnapShot", Timeout = 7000 },
+                            Notification = "TakeSnapshot"
+                        });
                     }
                 }
             }
             catch (Exception ex)
             {
                 logger.Error(ex, "An exception was thrown while attempting to take a camera snapshot");
-                WeakReferenceMessenger.Default.Send(new DialogWindowMessage
-                {
-                    UserControlType = typeof(ShowSnapshotControl),
-                    DialogTimeout = new DialogTimeoutMessage { Name = "DisplaySnapShot", Timeout = 7000 },
-                    Notification = "TakeSnapshot"
-                });
             }
         }
     }

@@ -193,7 +193,7 @@ public class StoredValueAccountEditPINViewModel : ObservableObject
 
         LanguageLoads();
 
-        propertyInfos = typeof(StoredValueAccountEditPINViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+        propertyInfos = typeof(StoredValueAccountEditPINViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
         phoneNumberValidator = new PhoneAttribute();
         emailValidator = new EmailAddressAttribute();
@@ -274,7 +274,7 @@ public class StoredValueAccountEditPINViewModel : ObservableObject
     {
         foreach (var prop in propertyInfos)
         {
-            if (SelectedTextBox.ToUpper() == prop.Name)
+            if (SelectedTextBox.ToUpper() == prop.Name.ToUpper())
             {
                 SelectedTextBox = prop.Name;
             }

@@ -193,7 +193,7 @@ public class StoredValueExistingAccountViewModel : ObservableObject
 
         LanguageLoads();
 
-        propertyInfos = typeof(StoredValueExistingAccountViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+        propertyInfos = typeof(StoredValueExistingAccountViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
         phoneNumberValidator = new PhoneAttribute();
         emailValidator = new EmailAddressAttribute();
@@ -275,7 +275,7 @@ public class StoredValueExistingAccountViewModel : ObservableObject
     {
         foreach (var prop in propertyInfos)
         {
-            if (SelectedTextBox.ToUpper() == prop.Name)
+            if (SelectedTextBox.ToUpper() == prop.Name.ToUpper())
             {
                 SelectedTextBox = prop.Name;
             }
@@ -351,6 +351,8 @@ public class StoredValueExistingAccountViewModel : ObservableObject
 
         }
 
+        // A processor that does not give out the account's PIN checks the typed one when it links the card
+        Transaction.StoredValueInfo.PinNumber ??= NumberEntryForPasswords;
         if (Transaction.StoredValueInfo.PinNumber == NumberEntryForPasswords)
         {
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage

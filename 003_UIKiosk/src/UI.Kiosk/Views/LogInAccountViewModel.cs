@@ -197,7 +197,7 @@ namespace Ui.Kiosk
 
             LanguageLoads();
 
-            propertyInfos = typeof(ChangePinViewModel).GetProperties(BindingFlags.Public | BindingFlags.Static);
+            propertyInfos = typeof(LogInAccountViewModel).GetProperties(BindingFlags.Public | BindingFlags.Instance);
             phoneNumberValidator = new PhoneAttribute();
             emailValidator = new EmailAddressAttribute();
         }
@@ -278,7 +278,7 @@ namespace Ui.Kiosk
         {
             foreach (var pInfo in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == pInfo.Name)
+                if (SelectedTextBox.ToUpper() == pInfo.Name.ToUpper())
                 {
                     SelectedTextBox = pInfo.Name;
                 }

@@ -56,6 +56,8 @@ namespace Ui.Kiosk
 			billValidator.EnableAcceptance();
 
 			sensorBoard = deviceService.GetDevice<ISensorBoard>();
+			sensorBoard.DoorOpened += SensorBoard_DoorOpened;
+			sensorBoard.DoorClosed += SensorBoard_DoorClosed;
 
 			fingerprintScanner = deviceService?.GetDevice<IFingerprintScanner>();
 			fingerprintScanner.FingerprintScanned += FingerprintScanner_FingerprintScanned;
@@ -77,6 +79,8 @@ namespace Ui.Kiosk
 			magneticStripeReader.CardRead -= MagneticStripeReader_MagstripeScanned;
 			billValidator.BillInserted -= BillValidator_BillInserted;
 			billValidator.DisableAcceptance();
+			sensorBoard.DoorOpened -= SensorBoard_DoorOpened;
+			sensorBoard.DoorClosed -= SensorBoard_DoorClosed;
 			fingerprintScanner.FingerprintScanned -= FingerprintScanner_FingerprintScanned;
 		}
 

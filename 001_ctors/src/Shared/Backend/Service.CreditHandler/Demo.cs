@@ -292,7 +292,8 @@ namespace Service.CreditHandler
             return codes;
         }
 
-        // A new account for the scanned barcode (tx.Barcode). E-mail or phone of an existing account: ExistingAccount with its PIN.
+        // A new account for the scanned barcode (tx.Barcode). E-mail or phone of an existing account: ExistingAccount, without its
+        // PIN, which the search that links the card checks.
         private CreditHandlerTransactionStatus CreateAccount(TransactionData transaction)
         {
             AccountInfo info = transaction.StoredValueInfo;
@@ -314,7 +315,6 @@ namespace Service.CreditHandler
             {
                 ResultMessage = "An account with this e-mail or phone number exists. Enter its PIN to add this card to it.";
                 transaction.StoredValueInfo = ToAccountInfo(existing, StoredValueTransactionType.ExistingAccount);
-                transaction.StoredValueInfo.PinNumber = existing.PinNumber;
                 return CreditHandlerTransactionStatus.Failed;
             }
 

@@ -333,8 +333,7 @@ namespace Ui.Kiosk
                     transaction.Barcode = newRegistrant.Barcode;
                 }
                 
-                Transaction = transaction;
-                Transaction.PropertyChanged += Transaction_PropertyChanged;
+                SetTransaction(transaction);
                 if (register)
                 {
                     if (creditHandler.Client is Demo d)
@@ -368,8 +367,7 @@ namespace Ui.Kiosk
                 transaction1.StoredValueInfo = transaction.StoredValueInfo;
                 transaction1.Barcode = transaction.Barcode;
 
-                Transaction = transaction1;
-                Transaction.PropertyChanged += Transaction_PropertyChanged;
+                SetTransaction(transaction1);
                 if (creditHandler.Client is Demo d)
                 {
                     d.StoredValueVECardUpdateInfo(transaction1);
@@ -412,8 +410,7 @@ namespace Ui.Kiosk
                     }
                 }
 
-                Transaction = transaction;
-                Transaction.PropertyChanged += Transaction_PropertyChanged;
+                SetTransaction(transaction);
                 if (creditHandler.Client is Demo dd)
                 {
                     dd.StoredValueSearchAccount(transaction);
@@ -434,8 +431,7 @@ namespace Ui.Kiosk
 
                 transaction.StoredValueInfo = accountInfo;
                 
-                Transaction = transaction;
-                Transaction.PropertyChanged += Transaction_PropertyChanged;
+                SetTransaction(transaction);
                 if (creditHandler.Client is Demo d)
                 {
                     d.StoredValuePinRecover(transaction);
@@ -462,6 +458,10 @@ namespace Ui.Kiosk
         public void Complete()
         {
             IsCompleted = true;
+            if (Transaction != null)
+            {
+                Transaction.PropertyChanged -= Transaction_PropertyChanged;
+            }
             Transaction = null;
         }
     }

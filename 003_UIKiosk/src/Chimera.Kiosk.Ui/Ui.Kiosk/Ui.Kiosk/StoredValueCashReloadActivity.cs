@@ -16,7 +16,7 @@ namespace Ui.Kiosk
 
         private TransactionData transaction;
         public TransactionData infoTransaction;
-        private List<Bill> bills;
+        private List<Bill> bills = new List<Bill>();
 
         private readonly ISessionService sessionService;
         private readonly IDeviceService deviceService;

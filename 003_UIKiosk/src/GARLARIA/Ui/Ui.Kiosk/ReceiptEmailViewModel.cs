@@ -105,7 +105,7 @@ namespace Ui.Kiosk
             SubmitEmailCommand = new RelayCommand<string>(SubmitEmail);
             ViewLoadedCommand = new RelayCommand(ViewLoaded);
             ViewUnloadedCommand = new RelayCommand(ViewUnloaded);
-            propertyInfos = typeof(ReceiptEmailViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            propertyInfos = typeof(ReceiptEmailViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
         }
         private void ViewLoaded()
         {
@@ -157,7 +157,7 @@ namespace Ui.Kiosk
         {
             foreach (PropertyInfo prop in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == prop.Name)
+                if (SelectedTextBox.ToUpper() == prop.Name.ToUpper())
                 {
                     SelectedTextBox = prop.Name;
                 }

@@ -89,7 +89,7 @@ namespace Ui.Kiosk
             ViewLoadedCommand = new RelayCommand(ViewLoaded);
             ViewUnloadedCommand = new RelayCommand(ViewUnloaded);
             phoneNumberValidator = new PhoneAttribute();
-            propertyInfos = typeof(ReceiptSMSViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            propertyInfos = typeof(ReceiptSMSViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
         }
         
         private void ViewLoaded()
@@ -148,7 +148,7 @@ namespace Ui.Kiosk
         {
             foreach (PropertyInfo prop in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == prop.Name)
+                if (SelectedTextBox.ToUpper() == prop.Name.ToUpper())
                 {
                     SelectedTextBox = prop.Name;
                 }

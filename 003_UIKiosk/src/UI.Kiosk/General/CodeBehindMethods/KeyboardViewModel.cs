@@ -301,7 +301,10 @@ namespace Ui.Kiosk
             }
             else
             {
-                UserEntry += number;
+                if (CurrentIndexOfCaret >= 0 && CurrentIndexOfCaret < UserEntry.Length)
+                    UserEntry = UserEntry.Insert(CurrentIndexOfCaret, number);
+                else
+                    UserEntry += number;
                 if (InputScope == "TelephoneNumber")
                 {
                     UserEntry = Regex.Replace(UserEntry, "[^\\d]", "");
@@ -559,7 +562,7 @@ namespace Ui.Kiosk
                 EmailExtension();
                 isSuggestedEmailClicked = false;
                 letter = EmailAddressToChoose;
-                UserEntry = UserEntry.Remove(CurrentIndexOfCaret - CheckEmailUserEnter.Length, CheckEmailUserEnter.Length);
+                UserEntry = UserEntry.Remove(UserEntry.Length - CheckEmailUserEnter.Length, CheckEmailUserEnter.Length);
                 WeakReferenceMessenger.Default.Send(new KeyboardWindowMessage
                 {
                     AllUserEntry = UserEntry,
@@ -570,7 +573,7 @@ namespace Ui.Kiosk
                     EntryLength = UserEntry.Length,
                     CurrentIndex = UserEntry.Length,
                     CountOfDeletingLetters = CheckEmailUserEnter.Length,
-                    NextIndex = CurrentIndexOfCaret != CurrentEntryLength ? CurrentIndexOfCaret : CurrentIndexOfCaret = CurrentIndexOfCaret - CheckEmailUserEnter.Length
+                    NextIndex = CurrentIndexOfCaret = UserEntry.Length
                 });
             }
 

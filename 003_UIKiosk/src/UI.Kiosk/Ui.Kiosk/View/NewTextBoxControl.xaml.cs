@@ -107,6 +107,7 @@ namespace Ui.Kiosk
             TextBlockCustom.Visibility = Visibility.Hidden;
 
             WeakReferenceMessenger.Default.Unregister<KeyboardWindowMessage>(this);
+            WeakReferenceMessenger.Default.Unregister<SwitchKeyboardBarVisibility>(this);
             WeakReferenceMessenger.Default.Register<NewTextBoxControl, KeyboardWindowMessage>(this, (r, m) =>
             {
                 KeyboardMessage(m);

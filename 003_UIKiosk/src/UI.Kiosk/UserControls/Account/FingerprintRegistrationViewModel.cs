@@ -118,7 +118,7 @@ namespace Ui.Kiosk
             BackCommand = new RelayCommand(Back);
 
             enrollment = new List<FingerprintData>();
-            propertyInfos = typeof(FingerprintRegistrationViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            propertyInfos = typeof(FingerprintRegistrationViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
         }
         private void ViewUnloaded()
         {
@@ -161,7 +161,7 @@ namespace Ui.Kiosk
         {
             foreach (var item in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == item.Name)
+                if (SelectedTextBox.ToUpper() == item.Name.ToUpper())
                 {
                     SelectedTextBox = item.Name;
                 }

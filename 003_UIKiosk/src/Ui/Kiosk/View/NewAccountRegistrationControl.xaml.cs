@@ -33,11 +33,11 @@ namespace Ui.Kiosk
 		{
 			TextBlock firstName = new TextBlock();
 
-			var newTextBoxControl = new NewTextBoxControl() { Name = m.TextBoxName };
-			var stackPanel = newTextBoxControl.Content as System.Windows.Controls.Grid;
+			var newTextBoxControl = FindName(m.TextBoxName) as NewTextBoxControl;
+			var stackPanel = newTextBoxControl?.Content as System.Windows.Controls.Grid;
 			if (stackPanel != null)
 			{
-				firstName = stackPanel.Children[0] as TextBlock;
+				firstName = stackPanel.Children[0] as TextBlock ?? firstName;
 			}
 
 			if (m.isKeyboardOpen)

@@ -286,7 +286,7 @@ namespace Ui.Kiosk
             LeftArrowVisibility = Visibility.Hidden;
             RightArrowVisibility = Visibility.Hidden;
             IndexVisibility = Visibility.Hidden;
-            propertyInfos = typeof(ProductSearchViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            propertyInfos = typeof(ProductSearchViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
             isAgeRestrictionOn = configuration.GetValue(SettingNames.AGERESTRICTION_PIN_OVERRIDE, true);
             if ((SystemParameters.WorkArea.Width < 1080) || (SystemParameters.WorkArea.Height < 1080))
                 NumberOfProductsToDisplay = 1;
@@ -429,7 +429,7 @@ namespace Ui.Kiosk
         {
             foreach (PropertyInfo property in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == property.Name)
+                if (SelectedTextBox.ToUpper() == property.Name.ToUpper())
                     SelectedTextBox = property.Name;
             }//end foreach
         }//end TextBoxNameUpdate

@@ -173,7 +173,7 @@ namespace Ui.Kiosk
             RegisterCommand = new RelayCommand(Register);
             PinVisibleCommand = new RelayCommand(PinVisible);
             LanguageLoads();
-            propertyInfos = typeof(ChangePinViewModel).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            propertyInfos = typeof(ChangePinViewModel).GetProperties(BindingFlags.Instance | BindingFlags.Public);
             phoneNumberValidator = new PhoneAttribute();
             emailValidator = new EmailAddressAttribute();
         }
@@ -247,7 +247,7 @@ namespace Ui.Kiosk
 
             foreach (var propertyInfo in propertyInfos)
             {
-                if (SelectedTextBox.ToUpper() == (propertyInfo.Name))
+                if (SelectedTextBox.ToUpper() == propertyInfo.Name.ToUpper())
                 {
                     SelectedTextBox = (propertyInfo.Name);
                 }

@@ -70,7 +70,6 @@ namespace Ui.Kiosk
             this.LoadBannerAds();
 
             this.delayTimer.Elapsed += DelayTimer_Elapsed;
-            this.delayTimer.Start();
 
             this.GetNextBannerAd();
         }
@@ -85,11 +84,16 @@ namespace Ui.Kiosk
 
         private void MiddlewareService_AdvertisementUpdate(object sender, EventArgs e)
         {
+            // An ad on display starts the timer when its storyboard completes
+            var adShown = this.advertisements.Any();
             Application.Current.Dispatcher.Invoke(() =>
             {
                 LoadBannerAds();
             });
-            delayTimer.Start();
+            if (!adShown)
+            {
+                delayTimer.Start();
+            }
         }
 
         private void DelayTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -192,6 +196,10 @@ namespace Ui.Kiosk
                     };
                 }
 
+                if (story != null)
+                {
+                    story.Completed -= Story_Completed;
+                }
                 story = new Storyboard();
 
                 var animationDuration = TimeSpan.FromMilliseconds(ANIMATION_DURATION); //animation duration

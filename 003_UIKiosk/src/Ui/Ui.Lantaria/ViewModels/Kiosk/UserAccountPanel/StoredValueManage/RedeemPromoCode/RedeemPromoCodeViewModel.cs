@@ -83,7 +83,7 @@ namespace Ui.Kiosk
 			OkCommand = new RelayCommand(Ok);
 			ViewLoadedCommand = new RelayCommand(ViewLoaded);
 			ViewUnloadedCommand = new RelayCommand(ViewUnloaded);
-			propertyInfos = typeof(RedeemPromoCodeViewModel).GetProperties(BindingFlags.Public | BindingFlags.Static);
+			propertyInfos = typeof(RedeemPromoCodeViewModel).GetProperties(BindingFlags.Public | BindingFlags.Instance);
 		}
 		private void ViewLoaded()
 		{
@@ -125,7 +125,7 @@ namespace Ui.Kiosk
 		{
 			for (int i = 0; i < propertyInfos.Length; i++)
 			{
-				if (SelectedTextBox.ToUpper() == propertyInfos[i].Name)
+				if (SelectedTextBox.ToUpper() == propertyInfos[i].Name.ToUpper())
 				{
 					SelectedTextBox = propertyInfos[i].Name;
 				}
