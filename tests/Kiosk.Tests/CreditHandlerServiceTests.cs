@@ -157,7 +157,7 @@ namespace Kiosk.Tests
             };
             Assert.Equal(CreditHandlerTransactionStatus.Failed, Run(duplicate, Demo.StoredValueVECardCreateAccount));
             Assert.Equal(StoredValueTransactionType.ExistingAccount, duplicate.StoredValueInfo.StoredValueTransactionType);
-            Assert.Equal("123456", duplicate.StoredValueInfo.PinNumber);
+            Assert.Null(duplicate.StoredValueInfo.PinNumber);
 
             TransactionData Login(string entry, string pin) => new TransactionData
             {

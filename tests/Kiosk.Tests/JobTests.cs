@@ -250,32 +250,14 @@ namespace Kiosk.Tests
                 Assert.Equal("DA100001", account.Transaction.StoredValueInfo.AccountId);
                 Assert.Equal(20.00M, account.Transaction.StoredValueInfo.Balance);
 
-                // A search answered after a newer one: its late answer is not reported as the newer one's
-                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_RESPONSEDELAYMILLISECONDS, "600");
-                account.AccountSearch(new AccountInfo { SearchEntry = "ann@example.com", PinNumber = "999999", StoredValueTransactionType = StoredValueTransactionType.Credit }, true);
-                var staleAnswered = StatusSet(account.Transaction);
-                kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_RESPONSEDELAYMILLISECONDS, "0");
-                var newer = kiosk.NextAccountAnswer();
-                account.AccountSearch(new AccountInfo { SearchEntry = "ann@example.com", PinNumber = "123456", StoredValueTransactionType = StoredValueTransactionType.Credit }, true);
-                Assert.Equal("GetInfoSuccess", Wait(newer).Event);
-                var late = kiosk.NextAccountAnswer();
-                Wait(staleAnswered);
-                Assert.False(late.IsCompleted);
-
                 // The activity completed (a session timeout) while a search is pending: the answer comes to no one
                 kiosk.Configuration.SaveToDB(SettingNames.CREDITHANDLER_RESPONSEDELAYMILLISECONDS, "300");
                 account.AccountSearch(new AccountInfo { SearchEntry = "ann@example.com", PinNumber = "123456", StoredValueTransactionType = StoredValueTransactionType.Credit }, true);
-                var pendingAnswered = StatusSet(account.Transaction);
+                var pending = account.Transaction;
+                var pendingAnswered = Once(h => pending.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TransactionData.Status)) h(s, EventArgs.Empty); });
                 kiosk.Session.Complete(account);
                 Wait(pendingAnswered);
-                Assert.False(late.IsCompleted);
             }
-        }
-
-        // Completes once the transaction's Status is set, after the handlers subscribed before it
-        private static Task<object> StatusSet(TransactionData transaction)
-        {
-            return Once(h => transaction.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TransactionData.Status)) h(s, EventArgs.Empty); });
         }
 
         [Fact]

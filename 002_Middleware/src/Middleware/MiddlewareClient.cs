@@ -81,7 +81,7 @@ namespace Service.Middleware
             {
                 string action = string.IsNullOrEmpty(equipmentName) ? "api/products" : $"api/products/{equipmentName}";
 
-                var request = GetClientRequest(HttpMethod.Get, action);
+                using var request = GetClientRequest(HttpMethod.Get, action);
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -94,7 +94,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -128,7 +128,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Get, $"api/planogram/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Get, $"api/planogram/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -141,7 +141,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -176,7 +176,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Get, $"api/displayograms/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Get, $"api/displayograms/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -189,7 +189,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -226,7 +226,7 @@ namespace Service.Middleware
                 queryString.Add("productCode", productCode);
                 queryString.Add("imageType", imageType);
 
-                var request = GetClientRequest(HttpMethod.Get, $"api/productimage/{equipmentName}", queryString);
+                using var request = GetClientRequest(HttpMethod.Get, $"api/productimage/{equipmentName}", queryString);
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -239,7 +239,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -271,7 +271,7 @@ namespace Service.Middleware
             List<ProductImageDTO> retval = new List<ProductImageDTO>();
             try
             {
-                var request = GetClientRequest(HttpMethod.Get, $"api/productImages/{equipmentName}");
+                using var request = GetClientRequest(HttpMethod.Get, $"api/productImages/{equipmentName}");
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -284,7 +284,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -316,7 +316,7 @@ namespace Service.Middleware
             List<PromotionDTO> retVal = new List<PromotionDTO>();
             try
             {
-                var request = GetClientRequest(HttpMethod.Get, $"api/Promotions/{equipmentName}");
+                using var request = GetClientRequest(HttpMethod.Get, $"api/Promotions/{equipmentName}");
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -326,7 +326,7 @@ namespace Service.Middleware
                     var task = this.client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -353,7 +353,7 @@ namespace Service.Middleware
         {
             try
             {
-                var request = GetClientRequest(HttpMethod.Get, $"api/ping/{equipmentName}");
+                using var request = GetClientRequest(HttpMethod.Get, $"api/ping/{equipmentName}");
                 if (httpClient == null)
                 {
                     httpClient = this.client;
@@ -361,7 +361,7 @@ namespace Service.Middleware
                 var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                 task.Wait();
 
-                var response = task.Result;
+                using var response = task.Result;
 
                 response.EnsureSuccessStatusCode();
 
@@ -388,7 +388,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Post, $"api/sales/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Post, $"api/sales/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -404,7 +404,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             var task2 = response.Content.ReadAsStringAsync();
@@ -441,7 +441,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Post, $"api/reloads/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Post, $"api/reloads/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -457,7 +457,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             var task2 = response.Content.ReadAsStringAsync();
@@ -494,7 +494,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Post, $"api/cash/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Post, $"api/cash/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -510,7 +510,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             var task2 = response.Content.ReadAsStringAsync();
@@ -548,7 +548,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Get, $"api/Heartbeat/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Get, $"api/Heartbeat/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -566,7 +566,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             var task2 = response.Content.ReadAsStringAsync();
@@ -605,7 +605,7 @@ namespace Service.Middleware
 
             try
             {
-                var request = GetClientRequest(HttpMethod.Post, $"api/Provision");
+                using var request = GetClientRequest(HttpMethod.Post, $"api/Provision");
 
                 string json = JsonConvert.SerializeObject(provisionRequest);
                 request.Content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -617,7 +617,7 @@ namespace Service.Middleware
                 var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                 task.Wait();
 
-                var response = task.Result;
+                using var response = task.Result;
                 if (response.IsSuccessStatusCode)
                 {
                     var task2 = response.Content.ReadAsStringAsync();
@@ -649,7 +649,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Post, $"api/MetadataUpdate/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Post, $"api/MetadataUpdate/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -665,7 +665,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             retVal = true;
@@ -694,7 +694,7 @@ namespace Service.Middleware
             WeatherDTO retval = null;
             try
             {
-                var request = GetClientRequest(HttpMethod.Get, $"api/weather/{equipmentName}");
+                using var request = GetClientRequest(HttpMethod.Get, $"api/weather/{equipmentName}");
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -707,7 +707,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
                     if (response.IsSuccessStatusCode)
                     {
                         var task2 = response.Content.ReadAsStringAsync();
@@ -743,7 +743,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Post, $"api/messages/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Post, $"api/messages/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -759,7 +759,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             retVal = true;
@@ -790,7 +790,7 @@ namespace Service.Middleware
             {
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    var request = GetClientRequest(HttpMethod.Post, $"api/events/{equipmentName}");
+                    using var request = GetClientRequest(HttpMethod.Post, $"api/events/{equipmentName}");
 
                     string apiKey;
                     if (GetApiKey(out apiKey))
@@ -806,7 +806,7 @@ namespace Service.Middleware
                         var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                         task.Wait();
 
-                        var response = task.Result;
+                        using var response = task.Result;
                         if (response.IsSuccessStatusCode)
                         {
                             retVal = true;
@@ -835,7 +835,7 @@ namespace Service.Middleware
             List<AdvertisementDTO> retVal = null;
             try
             {
-                var request = GetClientRequest(HttpMethod.Get, $"api/advertisements/{equipmentName}");
+                using var request = GetClientRequest(HttpMethod.Get, $"api/advertisements/{equipmentName}");
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -848,7 +848,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -885,7 +885,7 @@ namespace Service.Middleware
                     { "dataFileGuid", dataFileId }
                 };
 
-                var request = GetClientRequest(HttpMethod.Get, $"api/DataFile/{equipmentName}", queryString);
+                using var request = GetClientRequest(HttpMethod.Get, $"api/DataFile/{equipmentName}", queryString);
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -898,7 +898,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -930,7 +930,7 @@ namespace Service.Middleware
             List<StatsDTO> retVal = null;
             try
             {                
-                var request = GetClientRequest(HttpMethod.Get, $"api/networkusage/{equipmentName}");
+                using var request = GetClientRequest(HttpMethod.Get, $"api/networkusage/{equipmentName}");
 
                 string apiKey;
                 if (GetApiKey(out apiKey))
@@ -943,7 +943,7 @@ namespace Service.Middleware
                     var task = httpClient.SendAsync(request, HttpCompletionOption.ResponseContentRead);
                     task.Wait();
 
-                    var response = task.Result;
+                    using var response = task.Result;
 
                     if (response.IsSuccessStatusCode)
                     {

@@ -21,24 +21,26 @@ namespace Ui.Kiosk
         public static ICommand GetPreviewKeyDown(DependencyObject d) { return (ICommand)d.GetValue(PreviewKeyDownProperty); }
         public static void SetPreviewKeyDown(DependencyObject d, ICommand value) { d.SetValue(PreviewKeyDownProperty, value); }
 
-        // The handler is added once, when the property is first set; it runs whatever command the property holds then,
-        // with the event args as parameter.
+        // The handler is added once to an element, when the property is set; it runs whatever command the property holds
+        // then, with the event args as parameter.
         private static DependencyProperty Register(string name, RoutedEvent routedEvent)
         {
             DependencyProperty property = null;
+            RoutedEventHandler handler = (sender, args) =>
+            {
+                ICommand command = (ICommand)((UIElement)sender).GetValue(property);
+                if (command != null && command.CanExecute(args))
+                {
+                    command.Execute(args);
+                }
+            };
             property = DependencyProperty.RegisterAttached(name, typeof(ICommand), typeof(ViewCommands),
                 new PropertyMetadata(null, (d, e) =>
                 {
                     if (d is UIElement element && e.OldValue == null && e.NewValue != null)
                     {
-                        element.AddHandler(routedEvent, new RoutedEventHandler((sender, args) =>
-                        {
-                            ICommand command = (ICommand)element.GetValue(property);
-                            if (command != null && command.CanExecute(args))
-                            {
-                                command.Execute(args);
-                            }
-                        }));
+                        element.RemoveHandler(routedEvent, handler);
+                        element.AddHandler(routedEvent, handler);
                     }
                 }));
             return property;

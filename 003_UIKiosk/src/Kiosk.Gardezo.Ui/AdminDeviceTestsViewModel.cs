@@ -289,12 +289,14 @@ namespace Ui.Kiosk
 
         private HttpClient httpClient = new HttpClient();
 
-        public AdminDeviceTestsViewModel(IDeviceService deviceService, ISessionService sessionService, ILanguageService languageService, IConfigurationService configurationService, IUdpMessageService udp)
+        public AdminDeviceTestsViewModel(IDeviceService deviceService, ISessionService sessionService, ILanguageService languageService, IConfigurationService configurationService, IUdpMessageService udp,
+            ICreditHandlerService creditHandlerService)
         {
             this.deviceService = deviceService;
             this.sessionService = sessionService;
             this.languageService = languageService;
             this.configurationService = configurationService;
+            this.creditHandlerService = creditHandlerService;
             this.udp = udp;
 
             AdministrativeMenuCommand = new RelayCommand(GotoAdministrativeMenu);
@@ -896,8 +898,8 @@ namespace Ui.Kiosk
 
             try
             {
-                var localPrintServer = new LocalPrintServer();
-                var queue = localPrintServer.DefaultPrintQueue;
+                using var localPrintServer = new LocalPrintServer();
+                using var queue = localPrintServer.DefaultPrintQueue;
 
                 if (queue != null)
                 {
@@ -1252,7 +1254,8 @@ namespace Ui.Kiosk
             var deviceTestNet = DeviceTests.Where(x => x.DeviceType == typeof(NetworkTest)).FirstOrDefault();
             foreach (var test in deviceTestNet.Tests)
             {
-                var testTask = Task.Factory.StartNew(() => NetworkIndTests(test));
+                // One test at a time: they share errorMessage
+                var testTask = Task.Factory.StartNew(() => { lock (errorMessage) { NetworkIndTests(test); } });
             }
         }
 

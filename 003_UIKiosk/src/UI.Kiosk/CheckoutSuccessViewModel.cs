@@ -141,6 +141,10 @@ namespace Ui.Kiosk
                 {
                     PrintReceiptVisibility = System.Windows.Visibility.Visible;
                 }
+                else
+                {
+                    PrintReceiptVisibility = System.Windows.Visibility.Hidden;
+                }
             }
             else
             {
@@ -350,6 +354,8 @@ namespace Ui.Kiosk
         private StackPanel BuildAidSummary()
         {
             var saleTotal = Transaction.GetSaleTotal();
+            // The account or card the sale was paid with; the kiosk learns no chip application id (AID)
+            string cardNumber = Transaction.IsStoredValue() ? Transaction.GetStoredValueCardNumber() : (Transaction.CardSwipes.FirstOrDefault()?.Track2Masked ?? string.Empty).TrimStart(';').Split('=')[0];
             StackPanel printableSummary = new();
             Grid spGrid = new();
             spGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
@@ -368,7 +374,7 @@ namespace Ui.Kiosk
             viewBox = new() { Style = Application.Current.FindResource("RightAlignedViewBox") as Style };
             txt = new()
             {
-                Text = $"*1767 DEBIT TOTAL PAYMENT {saleTotal.Total.ToString("c")}",
+                Text = $"*{(cardNumber.Length > 4 ? cardNumber.Substring(cardNumber.Length - 4) : cardNumber)} {Transaction.Sale.PaymentTypeId.ToString().ToUpper()} TOTAL PAYMENT {saleTotal.Total.ToString("c")}",
                 Style = Application.Current.FindResource("ReceiptSmallTextBlock") as Style
             };
             viewBox.Child = txt;
@@ -378,7 +384,7 @@ namespace Ui.Kiosk
             viewBox = new() { Style = Application.Current.FindResource("RightAlignedViewBox") as Style };
             txt = new()
             {
-                Text = $"AID : A0000000980840",
+                Text = string.Empty,
                 Style = Application.Current.FindResource("ReceiptSmallTextBlock") as Style
             };
             viewBox.Child = txt;

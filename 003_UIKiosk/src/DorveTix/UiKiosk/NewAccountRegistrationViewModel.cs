@@ -561,7 +561,7 @@ namespace Ui.Kiosk
                 transaction.StoredValueInfo.FirstName = NewRegisterName;
                 transaction.StoredValueInfo.LastName = NewRegisterLastName;
                 transaction.StoredValueInfo.Email = NewRegisterEmail;
-                transaction.StoredValueInfo.PhoneNumber = NewRegisterPhoneNumber;
+                transaction.StoredValueInfo.PhoneNumber = Regex.Replace(NewRegisterPhoneNumber ?? string.Empty, "[^\\d]", "");
                 transaction.StoredValueInfo.PinNumber = NumberEntryForPasswords;
                 transaction.StoredValueInfo.isEmailChecked = EmailChecked;
                 transaction.StoredValueInfo.isSMSChecked = SMSChecked;

@@ -232,7 +232,7 @@ namespace Ui.Kiosk
                 else if (e.StoredValueInfo.StoredValueTransactionType == StoredValueTransactionType.ForgotPin)
                 {
                     var viewmodel = App.Current.Services.GetService<DialogMessageViewModel>();
-                    viewmodel.DialogMessage = "Error occured! Please try again later!";
+                    viewmodel.DialogMessage = "Link send successfully!";
                     WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
                     {
                         UserControlType = typeof(DialogMessageControl),
@@ -290,6 +290,14 @@ namespace Ui.Kiosk
                             {
                                 TransactionResult(e, "404");
                             }
+                            else
+                            {
+                                WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
+                                {
+                                    UserControlType = typeof(UserAccountFailControl),
+                                    Notification = "StoredValueManageFailControl"
+                                });
+                            }
                         }
                         else if (creditHandlerService.Client is Demo demo)
                         {
@@ -300,6 +308,14 @@ namespace Ui.Kiosk
                             else if (demo.ResultMessage == "404")
                             {
                                 TransactionResult(e, "404");
+                            }
+                            else
+                            {
+                                WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
+                                {
+                                    UserControlType = typeof(UserAccountFailControl),
+                                    Notification = "StoredValueManageFailControl"
+                                });
                             }
                         }
                         else

@@ -286,13 +286,11 @@ namespace Ui.Kiosk
                             Grid.SetRow(tb, currentRow);
                             TestReport.Children.Add(tb);
 
-                            TestReport.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                             tb = new TextBlock() { Text = (string.IsNullOrEmpty(r.Result)) ? r.Status.ToString() : r.Result, Style = keyStyle };
                             Grid.SetRow(tb, currentRow);
                             Grid.SetColumn(tb, 1);
                             TestReport.Children.Add(tb);
 
-                            TestReport.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                             tb = new TextBlock() { Text = (r.Status == TestStatus.OPTIONAL) ? "NO" : "YES", Style = keyStyle };
                             Grid.SetRow(tb, currentRow++);
                             Grid.SetColumn(tb, 2);

@@ -87,7 +87,8 @@ namespace Ui.Kiosk.ViewModel
                 Task.Run(() =>
                 {
                     List<StatsDTO> usage = new MiddlewareClient(uri, apiKey).GetNetworkUsage(null, name);
-                    Application.Current.Dispatcher.Invoke(() => usage?.ForEach(Usage.Add));
+                    // A fetch of an earlier visit may answer late: the rows are those of the last answer
+                    Application.Current.Dispatcher.Invoke(() => { Usage.Clear(); usage?.ForEach(Usage.Add); });
                 });
             }
         }

@@ -171,7 +171,7 @@ namespace Ui.Kiosk
                         Track1 = null,
                         Track1Masked = "B372700791018^AMEX TEST CARD^25129904ArAhJ8qdoY",
                         Track2 = "372700871018=2512990TSYvtfM4N",
-                        Track2Masked = ":372700871018=2512990TSYvtfM4N?",
+                        Track2Masked = ";372700871018=2512990TSYvtfM4N?",
                         Track3 = string.Empty,
                         Track3Masked = string.Empty
                     };

@@ -251,6 +251,10 @@ namespace Ui.Kiosk
                                 equipmentRepository.UpsertDataFile(dataFile);
                                 logger.Info($"Vengo media ({guid}) added to Database");
                             }
+                            else
+                            {
+                                vengoFailed[guid] = ++fail;
+                            }
                         }
                         else
                         {
@@ -465,6 +469,12 @@ namespace Ui.Kiosk
                 {
                     var tmpPath = System.IO.Path.GetTempPath();
                     Uri videoUri = ByteArrayToFile(tmpPath + "advertisement.mp4", advertisement.DataFile.Data);
+                    if (videoUri == null)
+                    {
+                        // No video file to play: the logo, as for a video that fails to open
+                        CreateAdDisplay(displayLogo: true);
+                        return;
+                    }
 
                     videoContent = new MediaElement();
                     videoContent.Source = videoUri;

@@ -160,8 +160,8 @@ namespace Ui.Kiosk
 
         private void T_Elapsed(object sender, ElapsedEventArgs e)
         {
-            CurrentTime = DateTime.Now.ToShortDateString();
-            CurrentDate = DateTime.Now.ToLongTimeString();
+            CurrentTime = DateTime.Now.ToLongTimeString();
+            CurrentDate = DateTime.Now.ToShortDateString();
         }
 
         private void Clicked()

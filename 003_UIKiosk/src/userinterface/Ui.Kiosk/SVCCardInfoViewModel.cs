@@ -164,6 +164,11 @@ namespace Ui.Kiosk
                 SVCUserInfoViewModel service = App.Current.Services.GetService<SVCUserInfoViewModel>();
                 service.CardNumber = cardNumber;
                 service.Registration = Registration;
+                WeakReferenceMessenger.Default.Send(new DialogWindowMessage
+                {
+                    UserControlType = typeof(SVCUserInfoControl),
+                    Notification = "GetUserInfo"
+                });
             }
         }
 

@@ -87,7 +87,8 @@ namespace Ui.Kiosk
 
         private void SvcRegistrationActivity_CardSwiped(object sender, string e)
         {
-            if (string.IsNullOrEmpty(e))
+            // The card's prefix (4 digits after ';') and last 3 digits (before '=') must be in the track
+            if (string.IsNullOrEmpty(e) || e.IndexOf('=') - 3 < e.IndexOf(';') + 5)
             {
                 cardNumber = string.Empty;
                 StartMessage = string.Format(languageService.GetValue("INVALID_CARD_DETECTED"), Environment.NewLine);

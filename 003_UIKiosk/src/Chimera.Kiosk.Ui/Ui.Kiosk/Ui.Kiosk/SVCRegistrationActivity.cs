@@ -85,6 +85,7 @@ namespace Ui.Kiosk
             catch (Exception ex)
             {
                 logger.Error(ex, "SVCRegistrationActivity MagStripeScanned - An unhandled exception has occurred");
+                CardSwiped?.Invoke(this, string.Empty);
             }
         }
 

@@ -166,7 +166,7 @@ namespace Ui.Kiosk
         private void SubmitEmail(string email)
         {
             email = CustomerEmail;
-            if (emailValidator.IsValid(email) && Transaction != null)
+            if (!string.IsNullOrEmpty(email) && emailValidator.IsValid(email) && Transaction != null)
             {
                 equipmentRepository.AddMessage(MessageTypes.EMAIL, email, Transaction.TransactionId, "", Transaction.Sale, "");
                 CustomerEmail = string.Empty;

@@ -156,7 +156,7 @@ namespace Ui.Kiosk
         }
         private void SubmitSMS()
         {
-            CustomerPhoneNumber = Regex.Replace(CustomerPhoneNumber, @"[^\d]", "");
+            CustomerPhoneNumber = Regex.Replace(CustomerPhoneNumber ?? string.Empty, @"[^\d]", "");
             if (phoneNumberValidator.IsValid(CustomerPhoneNumber) && (CustomerPhoneNumber.Length >= 10) && Transaction!=null)
             {
                 equipmentRepository.AddMessage(MessageTypes.SMS, CustomerPhoneNumber, Transaction.TransactionId, "", Transaction.Sale, "");

@@ -308,7 +308,7 @@ namespace Ui.Kiosk
                 CreateNoWindow = false,
                 WindowStyle = ProcessWindowStyle.Maximized,
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }
@@ -320,7 +320,7 @@ namespace Ui.Kiosk
                 WindowStyle = ProcessWindowStyle.Maximized,
                 Arguments = "\"Database\\EquipmentDb.sqlite\""
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }
@@ -331,7 +331,7 @@ namespace Ui.Kiosk
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Maximized,
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }
@@ -342,7 +342,7 @@ namespace Ui.Kiosk
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Maximized,
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }
@@ -352,7 +352,7 @@ namespace Ui.Kiosk
             {
                 CreateNoWindow = true,
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }
@@ -364,7 +364,7 @@ namespace Ui.Kiosk
                 WindowStyle = ProcessWindowStyle.Maximized,
                 Arguments = "..\\"
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }
@@ -374,7 +374,7 @@ namespace Ui.Kiosk
             {
                 CreateNoWindow = true,
             };
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
         }

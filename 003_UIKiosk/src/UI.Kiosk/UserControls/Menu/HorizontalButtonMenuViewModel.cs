@@ -291,6 +291,7 @@ namespace Ui.Kiosk
             WeakReferenceMessenger.Default.Register<ChangeLanguageMessage>(this, (r, m) => { UpdateText(m); });
             CartItems = new ObservableCollection<CartItemViewModel>();
             shoppingCartService.ShoppingCart.CollectionChanged += ShoppingCart_CollectionChanged;
+            ShoppingCart_CollectionChanged(this, null);
             if (SystemParameters.WorkArea.Width > SystemParameters.WorkArea.Height)
             {
                 // Landscape

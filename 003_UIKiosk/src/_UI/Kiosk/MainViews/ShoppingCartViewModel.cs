@@ -212,7 +212,6 @@ public class ShoppingCartViewModel : ObservableObject
         ModifyText = languageService.GetValue("MODIFY");
         DescriptionText = languageService.GetValue("DESCRIPTION");
         PriceText = languageService.GetValue("PRICE");
-        CheckoutText = languageService.GetValue("CHECKOUT");
         EmptyCardText = languageService.GetValue("CANCEL_TRANSACTION");
         TotalText = languageService.GetValue("TOTAL");
         CartHeaderText = languageService.GetValue("CART");

@@ -56,6 +56,7 @@ namespace Ui.Kiosk
         }
         private void SessionService_DebugStatusEvent(object sender, EventArgs e)
         {
+            cpuCounter?.Dispose();
             cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
             cpuCounter?.NextValue();
             System.Threading.Thread.Sleep(150);

@@ -127,7 +127,7 @@ namespace Ui.Kiosk
         private void SendEmail(TransactionData e)
         {
             var email = e.StoredValueInfo.Email;
-            if (emailValidator.IsValid(email) && e != null)
+            if (!string.IsNullOrEmpty(email) && emailValidator.IsValid(email) && e != null)
             {
                 equipmentRepository.AddMessage(MessageTypes.Email, email, e.TransactionId, string.Empty, e.Sale, string.Empty);
                 ReceiptEmailSentSuccessfullyViewModel removeMessageVM = App.Current.Services.GetService<ReceiptEmailSentSuccessfullyViewModel>();
@@ -158,7 +158,7 @@ namespace Ui.Kiosk
         private void SendSms(TransactionData e)
         {
             var phoneNumber = e.StoredValueInfo.PhoneNumber;
-            if (phoneNumberValidator.IsValid(phoneNumber) && phoneNumber.Length >= 10 && e != null)
+            if (phoneNumberValidator.IsValid(phoneNumber) && phoneNumber?.Length >= 10 && e != null)
             {
                 equipmentRepository.AddMessage(MessageTypes.TextMessage, phoneNumber, e.TransactionId, string.Empty, e.Sale, string.Empty);
                 ReceiptSMSSentSuccessfullyViewModel removeMessageVM = App.Current.Services.GetService<ReceiptSMSSentSuccessfullyViewModel>();

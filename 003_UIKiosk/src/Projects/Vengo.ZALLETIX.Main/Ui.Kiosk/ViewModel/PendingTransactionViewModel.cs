@@ -256,7 +256,7 @@ namespace Ui.Kiosk
                 var cardswipe = new XmlDocument();
                 cardswipe.LoadXml(transaction.CardSwipeData);
                 var track = cardswipe.SelectNodes("/ArrayOfCardData/CardData/Track2");
-                var trackNumber = track[0].InnerText.Split('=')[0];
+                var trackNumber = track.Count > 0 ? track[0].InnerText.Split('=')[0] : string.Empty;
 
 
                 var saleData = new XmlDocument();
@@ -268,7 +268,7 @@ namespace Ui.Kiosk
                 var pendingTransaction = new PendingTransaction()
                 {
                     TransactionID = transaction.TransactionId2,
-                    CardSwipeData = trackNumber.Substring(trackNumber.Length - 4, 4),
+                    CardSwipeData = trackNumber.Length > 4 ? trackNumber.Substring(trackNumber.Length - 4, 4) : trackNumber,
                     NumberOfAttempts = transaction.NumberOfAttempts.ToString(),
                     TransactionResult = transaction.TransactionResult == null ? "Null" : transaction.TransactionResult,
                     TransactionAmount = "$"+amount[0].InnerText,
