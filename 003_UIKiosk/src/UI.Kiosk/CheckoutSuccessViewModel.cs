@@ -355,7 +355,7 @@ namespace Ui.Kiosk
         {
             var saleTotal = Transaction.GetSaleTotal();
             // The account or card the sale was paid with; the kiosk learns no chip application id (AID)
-            string cardNumber = Transaction.IsStoredValue() ? Transaction.GetStoredValueCardNumber() : (Transaction.CardSwipes.FirstOrDefault()?.Track2Masked ?? string.Empty).TrimStart(';').Split('=')[0];
+            string last4 = CardNumbers.Last4(Transaction.IsStoredValue() ? Transaction.GetStoredValueCardNumber() : CardNumbers.GetPan(Transaction.CardSwipes.FirstOrDefault()));
             StackPanel printableSummary = new();
             Grid spGrid = new();
             spGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
@@ -374,7 +374,7 @@ namespace Ui.Kiosk
             viewBox = new() { Style = Application.Current.FindResource("RightAlignedViewBox") as Style };
             txt = new()
             {
-                Text = $"*{(cardNumber.Length > 4 ? cardNumber.Substring(cardNumber.Length - 4) : cardNumber)} {Transaction.Sale.PaymentTypeId.ToString().ToUpper()} TOTAL PAYMENT {saleTotal.Total.ToString("c")}",
+                Text = $"*{last4} {Transaction.Sale.PaymentTypeId.ToString().ToUpper()} TOTAL PAYMENT {saleTotal.Total.ToString("c")}",
                 Style = Application.Current.FindResource("ReceiptSmallTextBlock") as Style
             };
             viewBox.Child = txt;

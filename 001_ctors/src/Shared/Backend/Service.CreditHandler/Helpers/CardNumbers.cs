@@ -6,7 +6,7 @@ using Service.Device;
 namespace Service.CreditHandler.Helpers
 {
     // Reads the card number and expiry date of a track 2 (";PAN=YYMM...?").
-    internal static class CardNumbers
+    public static class CardNumbers
     {
         public static string GetPan(CardData card)
         {

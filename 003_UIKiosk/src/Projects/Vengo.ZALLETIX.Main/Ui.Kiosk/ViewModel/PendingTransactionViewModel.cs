@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using DataModel;
 using DataModel.Repositories;
 using Service.CreditHandler;
+using Service.CreditHandler.Helpers;
 using Service.Language;
 using System;
 using System.Collections.Generic;
@@ -268,7 +269,7 @@ namespace Ui.Kiosk
                 var pendingTransaction = new PendingTransaction()
                 {
                     TransactionID = transaction.TransactionId2,
-                    CardSwipeData = trackNumber.Length > 4 ? trackNumber.Substring(trackNumber.Length - 4, 4) : trackNumber,
+                    CardSwipeData = CardNumbers.Last4(trackNumber),
                     NumberOfAttempts = transaction.NumberOfAttempts.ToString(),
                     TransactionResult = transaction.TransactionResult == null ? "Null" : transaction.TransactionResult,
                     TransactionAmount = "$"+amount[0].InnerText,
