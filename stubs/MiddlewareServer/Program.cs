@@ -1,5 +1,5 @@
 // Stands in for the back-office "middleware" server that the kiosk's MiddlewareClient talks to
-// (002_Middleware/src/Middleware/MiddlewareClient.cs; routes in shared gaps/middleware-cart.md A.6).
+// (Kiosk.Core/Service.Middleware/MiddlewareClient.cs).
 // It answers every route the client calls, checks x-api-key, grants a key on provisioning, serves the
 // catalogue kept in a JSON data file and stores in that file what the kiosk posts.
 // Usage: dotnet MiddlewareServer.dll http://127.0.0.1:5080/ sample-data.json
