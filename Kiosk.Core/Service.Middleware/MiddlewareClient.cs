@@ -54,11 +54,11 @@ namespace Service.Middleware
 
 
             Uri uri = new Uri(this.uri + action + Ui.Kiosk.NetworkTester.ToQueryString(nameValueCollection));
-            var response = new HttpRequestMessage(method, uri);
+            var request = new HttpRequestMessage(method, uri);
 
             ServicePointManager.FindServicePoint(uri).ConnectionLeaseTimeout = (int)TimeSpan.FromMinutes(1.0).TotalMilliseconds;
 
-            return response;
+            return request;
         }
 
         public bool GetApiKey(out string apiKey)
