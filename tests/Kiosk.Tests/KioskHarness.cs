@@ -21,7 +21,7 @@ using Xunit;
 
 namespace Kiosk.Tests
 {
-    // The kiosk as IocContainer (003_UIKiosk/src/UI_jaldaRia_LocalDev/UI_jaldaRia/IocContainer.cs) joins it, but the WPF
+    // The kiosk as IocContainer (Ui.Kiosk/IocContainer.cs) joins it, but the WPF
     // ShoppingActivity and the view models: a temp database, the Demo processor with two accounts, the device stand-ins.
     public sealed class KioskHarness : IDisposable
     {

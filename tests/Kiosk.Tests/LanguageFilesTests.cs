@@ -42,7 +42,7 @@ namespace Kiosk.Tests
         [Fact]
         public void EveryKeyTheUiReadsIsInEveryLanguageFile()
         {
-            string src = Path.Combine(FindRoot(AppContext.BaseDirectory) ?? FindRoot(ThisFile()), "003_UIKiosk", "src");
+            string src = Path.Combine(FindRoot(AppContext.BaseDirectory) ?? FindRoot(ThisFile()), "Ui.Kiosk");
 
             // Keys as the UI reads them: literals, LanguageKeys members, and the keys a theme resource falls back to.
             var keys = new HashSet<string>();
