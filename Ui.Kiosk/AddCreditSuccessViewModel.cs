@@ -174,7 +174,7 @@ namespace Ui.Kiosk
         {
             IStoredValueActivity GetManageStoredValueActivity()
             {
-                return (IStoredValueActivity)  sessionService.GetActivity<IStoredValueActivity>(true);
+                return sessionService.GetActivity<IStoredValueActivity>(true);
                 
             }
             GetManageStoredValueActivity().GetInfo(true);
