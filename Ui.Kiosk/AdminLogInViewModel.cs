@@ -88,13 +88,13 @@ namespace Ui.Kiosk
             this.configurationService = configurationService;
             this.equipmentRepository = equipmentRepository;
 
-            LoginCommand = new RelayCommand(new Action(Login));         
-            CancelCommand = new RelayCommand(new Action(Cancel));
-            EnterNumberCommand = new RelayCommand<string>(new Action<string>(EnterNumber));
-            ClearCommand = new RelayCommand(new Action(Clear));
-            DeleteCommand = new RelayCommand(new Action(Delete));
-            ViewLoadedCommand = new RelayCommand(new Action(Loaded));
-            ViewUnloadedCommand = new RelayCommand(new Action(Unloaded));
+            LoginCommand = new RelayCommand(Login);         
+            CancelCommand = new RelayCommand(Cancel);
+            EnterNumberCommand = new RelayCommand<string>(EnterNumber);
+            ClearCommand = new RelayCommand(Clear);
+            DeleteCommand = new RelayCommand(Delete);
+            ViewLoadedCommand = new RelayCommand(Loaded);
+            ViewUnloadedCommand = new RelayCommand(Unloaded);
         }
 
         private void Loaded()

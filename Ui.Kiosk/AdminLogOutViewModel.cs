@@ -27,9 +27,9 @@ namespace Ui.Kiosk
         public AdminLogOutViewModel(ILanguageService lngSvc)
         {
             languageService = lngSvc;
-            LoginCommand = new RelayCommand(new Action(Login));
-            ViewLoadedCommand = new RelayCommand(new Action(ViewLoaded));
-            ViewUnloadedCommand = new RelayCommand(new Action(ViewUnloaded));
+            LoginCommand = new RelayCommand(Login);
+            ViewLoadedCommand = new RelayCommand(ViewLoaded);
+            ViewUnloadedCommand = new RelayCommand(ViewUnloaded);
         }
         private void ViewLoaded()
         {
