@@ -130,10 +130,10 @@ namespace Ui.Kiosk
             if (!string.IsNullOrEmpty(email) && emailValidator.IsValid(email) && e != null)
             {
                 equipmentRepository.AddMessage(MessageTypes.Email, email, e.TransactionId, string.Empty, e.Sale, string.Empty);
-                ReceiptEmailSentSuccessfullyViewModel removeMessageVM = App.Current.Services.GetService<ReceiptEmailSentSuccessfullyViewModel>();
-                removeMessageVM.transaction = e;
-                removeMessageVM.isAutoMessage = true;
-                removeMessageVM.ReturnType = typeof(UserAccountControl);
+                ReceiptEmailSentSuccessfullyViewModel emailSentViewModel = App.Current.Services.GetService<ReceiptEmailSentSuccessfullyViewModel>();
+                emailSentViewModel.transaction = e;
+                emailSentViewModel.isAutoMessage = true;
+                emailSentViewModel.ReturnType = typeof(UserAccountControl);
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage
                 {
                     UserControlType = typeof(ReceiptEmailSentSuccessfullyControl),
@@ -143,9 +143,9 @@ namespace Ui.Kiosk
             }
             else
             {
-                ReceiptEmailValidationFailedViewModel removeMessageVM = App.Current.Services.GetService<ReceiptEmailValidationFailedViewModel>();
-                removeMessageVM.ReturnType = typeof(ReceiptEmailControl);
-                removeMessageVM.Email = email;
+                ReceiptEmailValidationFailedViewModel emailValidationFailedViewModel = App.Current.Services.GetService<ReceiptEmailValidationFailedViewModel>();
+                emailValidationFailedViewModel.ReturnType = typeof(ReceiptEmailControl);
+                emailValidationFailedViewModel.Email = email;
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage
                 {
                     UserControlType = typeof(ReceiptEmailValidationFailedControl),
@@ -161,10 +161,10 @@ namespace Ui.Kiosk
             if (phoneNumberValidator.IsValid(phoneNumber) && phoneNumber?.Length >= 10 && e != null)
             {
                 equipmentRepository.AddMessage(MessageTypes.TextMessage, phoneNumber, e.TransactionId, string.Empty, e.Sale, string.Empty);
-                ReceiptSMSSentSuccessfullyViewModel removeMessageVM = App.Current.Services.GetService<ReceiptSMSSentSuccessfullyViewModel>();
-                removeMessageVM.ReturnType = typeof(UserAccountControl);
-                removeMessageVM.transaction = e;
-                removeMessageVM.isAutoMessage = true;
+                ReceiptSMSSentSuccessfullyViewModel smsSentViewModel = App.Current.Services.GetService<ReceiptSMSSentSuccessfullyViewModel>();
+                smsSentViewModel.ReturnType = typeof(UserAccountControl);
+                smsSentViewModel.transaction = e;
+                smsSentViewModel.isAutoMessage = true;
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage
                 {
                     UserControlType = typeof(ReceiptSMSSentSuccessfullyControl),
@@ -174,9 +174,9 @@ namespace Ui.Kiosk
             }
             else
             {
-                ReceiptSMSValidationFailedViewModel removeMessageVM = App.Current.Services.GetService<ReceiptSMSValidationFailedViewModel>();
-                removeMessageVM.ReturnType = typeof(ReceiptSMSControl);
-                removeMessageVM.PhoneNumber = phoneNumber;
+                ReceiptSMSValidationFailedViewModel smsValidationFailedViewModel = App.Current.Services.GetService<ReceiptSMSValidationFailedViewModel>();
+                smsValidationFailedViewModel.ReturnType = typeof(ReceiptSMSControl);
+                smsValidationFailedViewModel.PhoneNumber = phoneNumber;
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage
                 {
                     UserControlType = typeof(ReceiptSMSValidationFailedControl),
