@@ -1045,13 +1045,13 @@ namespace Ui.Kiosk
                 {
                     tests.Where(x => x.DeviceType == e.DeviceType).ToList().ForEach(x =>
                     {
-                        foreach (var tmp in temps)
+                        foreach (var temperature in temps)
                         {
-                            if (!string.IsNullOrEmpty(tmp.Value))
+                            if (!string.IsNullOrEmpty(temperature.Value))
                             {
-                                x.Tests.Where(x1 => x1.TestParameter is int && (int)x1.TestParameter == tmp.Key).ToList().ForEach(x2 =>
+                                x.Tests.Where(x1 => x1.TestParameter is int && (int)x1.TestParameter == temperature.Key).ToList().ForEach(x2 =>
                                 {
-                                    x2.Result = tmp.Value;
+                                    x2.Result = temperature.Value;
                                     x.UpdateTest(x2, TestStatus.PASSED);
                                 });
                             }
