@@ -1255,7 +1255,7 @@ namespace Ui.Kiosk
             foreach (var test in deviceTestNet.Tests)
             {
                 // One test at a time: they share errorMessage
-                var testTask = Task.Factory.StartNew(() => { lock (errorMessage) { NetworkIndTests(test); } });
+                Task.Factory.StartNew(() => { lock (errorMessage) { NetworkIndTests(test); } });
             }
         }
 
