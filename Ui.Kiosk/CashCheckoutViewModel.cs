@@ -146,9 +146,8 @@ namespace Ui.Kiosk
             CashWarningMessage = languageService.GetValue("CASH_WARNING_MESSAGE");
             CashWarningTitle = languageService.GetValue("ATTENTION");
             CashWarningAgreement = languageService.GetValue("CASH_WARNING_AGREEMENT");
-            string cancel = Application.Current.Resources["CANCEL"] != null ? 
+            CancelText = Application.Current.Resources["CANCEL"] != null ? 
                 Application.Current.Resources["CANCEL"].ToString() : "CANCEL";
-            CancelText = cancel;
             OKText = languageService.GetValue("CONTINUE");
             PayNowText = languageService.GetValue("PAY_NOW");
             CashWarningVisible = Visibility.Visible;
