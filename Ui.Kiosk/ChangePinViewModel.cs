@@ -221,7 +221,6 @@ namespace Ui.Kiosk
         }
         private void KeyboardMessage(KeyboardWindowMessage m)
         {
-            var name = m.InputScope;
             SelectedTextBox = m.TextBoxName;
             TextBoxNameUpdate();
             if (m.isKeyboardOpen)
