@@ -417,7 +417,7 @@ namespace Ui.Kiosk
 			this.creditHandler.SaveToDB(this.Transaction);
 
 			// Release The Held Transaction (Alloted)
-			var td = new TransactionData()
+			var releaseTransaction = new TransactionData()
 			{
 				TransactionType = TransactionType.Release,
 				TransactionMethod = this.Transaction.TransactionMethod,
@@ -427,7 +427,7 @@ namespace Ui.Kiosk
 				Barcode = this.Transaction.Barcode,
 				Token = this.Transaction.Token,
 			};
-			this.creditHandler.SubmitTransaction(td);
+			this.creditHandler.SubmitTransaction(releaseTransaction);
 			this.Completed?.Invoke(this, EventArgs.Empty);
 		}
 
