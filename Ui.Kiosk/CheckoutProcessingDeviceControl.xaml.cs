@@ -53,10 +53,10 @@ public partial class CheckoutProcessingDeviceControl : UserControl
                 CircularBorder.Height = lHeight;
             }
 
-            var onePercent = circle * .9;
-            var dashPercent = circle - onePercent;
+            var dashLength = circle * .9;
+            var gapLength = circle - dashLength;
             RingEllipse.StrokeDashArray = new DoubleCollection(new List<double>
-                { Floor(onePercent / strokeThickness), Floor(dashPercent / strokeThickness) });
+                { Floor(dashLength / strokeThickness), Floor(gapLength / strokeThickness) });
             RingEllipse.StrokeThickness = strokeThickness;
         }
         else
