@@ -322,9 +322,9 @@ namespace Ui.Kiosk
             grid.Children.Add(qtyDescriptionPriceGrid);
 
 
-            StackPanel row2 = PopulateRow3();
-            Grid.SetRow(row2, row++);
-            grid.Children.Add(row2);
+            StackPanel row3 = PopulateRow3();
+            Grid.SetRow(row3, row++);
+            grid.Children.Add(row3);
 
             TextBlock continueText = new()
             {
