@@ -281,9 +281,9 @@ namespace Ui.Kiosk
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // Show pop-over error message and return to checkout page
-                var dialogService = App.Current.Services.GetService<DialogMessageViewModel>();
-                dialogService.DialogMessage = languageService.GetValue(e.ToString()) ?? "Unknown Card Read Error";
-                dialogService.ReturnType = typeof(CheckoutControl);
+                var viewModel = App.Current.Services.GetService<DialogMessageViewModel>();
+                viewModel.DialogMessage = languageService.GetValue(e.ToString()) ?? "Unknown Card Read Error";
+                viewModel.ReturnType = typeof(CheckoutControl);
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
                 {
                     UserControlType = typeof(DialogMessageControl),
