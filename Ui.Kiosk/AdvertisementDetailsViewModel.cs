@@ -117,14 +117,14 @@ namespace Ui.Kiosk
         }
         private void DisplayPromo()
         {
-            var titleWeight = 4;
+            var imageWeight = 4;
             var titleSegment = (Promo.ShowTitle) ? 1 : 0;
             var descriptionSegment = (!string.IsNullOrEmpty(Promo.Description)) ? 1 : 0;
             double dateWeight = (Promo.StartDate == null) ? 0 : .5;
 
             Style textBlockStyle = App.Current.FindResource("DialogueTextBlock") as Style;
             PromoContent = new Grid();
-            PromoContent.RowDefinitions.Add(new RowDefinition { Height = new GridLength(titleWeight, GridUnitType.Star) });
+            PromoContent.RowDefinitions.Add(new RowDefinition { Height = new GridLength(imageWeight, GridUnitType.Star) });
             PromoContent.RowDefinitions.Add(new RowDefinition { Height = new GridLength(titleSegment, GridUnitType.Star) });
             PromoContent.RowDefinitions.Add(new RowDefinition { Height = new GridLength(descriptionSegment, GridUnitType.Star) });
             PromoContent.RowDefinitions.Add(new RowDefinition { Height = new GridLength(dateWeight, GridUnitType.Star) });
