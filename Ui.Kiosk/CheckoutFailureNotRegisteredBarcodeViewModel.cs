@@ -12,7 +12,7 @@ namespace Ui.Kiosk
 {
     public class CheckoutFailureNotRegisteredBarcodeViewModel : ObservableObject
     {
-        private string _insufficientFundsMessage;
+        private string _notRegisteredMessage;
         private string _myAccountText;
         private string _editCartText;
       
@@ -21,10 +21,10 @@ namespace Ui.Kiosk
         public ICommand ViewLoadedCommand { get; private set; }
         public ICommand ViewUnloadedCommand { get; private set; }
 
-        public string InsufficientFundsMessage
+        public string NotRegisteredMessage
         {
-            get { return _insufficientFundsMessage; }
-            set { _insufficientFundsMessage = value; OnPropertyChanged(nameof(InsufficientFundsMessage)); }
+            get { return _notRegisteredMessage; }
+            set { _notRegisteredMessage = value; OnPropertyChanged(nameof(NotRegisteredMessage)); }
         }
         public string MyAccountText
         {
@@ -65,7 +65,7 @@ namespace Ui.Kiosk
         private void ViewLoaded()
         {
             string storedValueName = creditHandlerService.GetStoredValueName();
-            InsufficientFundsMessage = string.Format(languageService.GetValue("CHECKOUT_NOTREGISTERED_MESSAGE"), storedValueName);
+            NotRegisteredMessage = string.Format(languageService.GetValue("CHECKOUT_NOTREGISTERED_MESSAGE"), storedValueName);
             MyAccountText = languageService.GetValue("REGISTER_NEW_ACCOUNT");
             EditCartText = languageService.GetValue("CANCEL");
         }
