@@ -23,17 +23,17 @@ namespace Ui.Kiosk
                 {
                     CanvasOut.Visibility = Visibility.Visible;
                     RectangeleGrid.Visibility = Visibility.Hidden;
-                    double yWidth = CanvasOut.ActualHeight;
-                    double xheight = CanvasOut.ActualWidth;
-                    if (yWidth > xheight)
+                    double outHeight = CanvasOut.ActualHeight;
+                    double outWidth = CanvasOut.ActualWidth;
+                    if (outHeight > outWidth)
                     {
-                        CircularBorder.Width = xheight;
-                        CircularBorder.Height = xheight;
+                        CircularBorder.Width = outWidth;
+                        CircularBorder.Height = outWidth;
                     }
                     else
                     {
-                        CircularBorder.Width = yWidth;
-                        CircularBorder.Height = yWidth;
+                        CircularBorder.Width = outHeight;
+                        CircularBorder.Height = outHeight;
                     }
                 }
                 else
