@@ -408,8 +408,8 @@ namespace Ui.Kiosk
         }
         private void Help()
         {
-            var test = App.Current.Services.GetService<HelpViewModel>();
-            test.CompanyInfo = true;
+            var helpViewModel = App.Current.Services.GetService<HelpViewModel>();
+            helpViewModel.CompanyInfo = true;
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
             {
                 UserControlType = typeof(HelpControl),
