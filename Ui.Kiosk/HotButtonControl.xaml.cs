@@ -27,7 +27,7 @@ namespace Ui.Kiosk
                 this.VerticalHotButtons.Visibility = Visibility.Visible;
                 this.HorizontalHotButtons.Visibility = Visibility.Hidden;
             }
-            ScrollViewer.ScrollChanged += new ScrollChangedEventHandler(ScrollViewerRec_ScrollChanged);
+            ScrollViewer.ScrollChanged += new ScrollChangedEventHandler(ScrollViewer_ScrollChanged);
             Horizontal_Scroll(ScrollViewer);
         }
 
@@ -50,7 +50,7 @@ namespace Ui.Kiosk
             }
         }
 
-        private void ScrollViewerRec_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             var scrollViewer = (ScrollViewer)sender;
             Horizontal_Scroll(scrollViewer);
