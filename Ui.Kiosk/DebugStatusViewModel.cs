@@ -61,7 +61,7 @@ namespace Ui.Kiosk
             cpuCounter?.NextValue();
             System.Threading.Thread.Sleep(150);
             var CPU = decimal.Truncate(Convert.ToDecimal(cpuCounter?.NextValue())) + "%";
-            string ActivityName = ((Service.Session.SessionService)sessionService).CurrentActivity?.Split('.')[2] ?? null;
+            string ActivityName = ((Service.Session.SessionService)sessionService).CurrentActivity?.Split('.')[2];
             DebugStatusText = $"[Activity]:{ActivityName} [IdleTimeout]:{((Service.Session.SessionService)sessionService).CurrentIdleTimerCounter} [Timeout]:{((Service.Session.SessionService)sessionService).CurrentSessionCounter} [CanCheckout]:{shoppingCartService.CanCheckout()} "
                 + $"[CPU]:{CPU}";
         }
