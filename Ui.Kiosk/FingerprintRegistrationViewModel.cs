@@ -148,7 +148,6 @@ namespace Ui.Kiosk
         }
         private void KeyboardMessage(KeyboardWindowMessage m)
         {
-            var scope = m.InputScope;
             SelectedTextBox = m.TextBoxName;
             TextBoxNameUpdate();
             if (m.isKeyboardOpen == true)
