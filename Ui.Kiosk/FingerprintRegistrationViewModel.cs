@@ -214,8 +214,8 @@ namespace Ui.Kiosk
         }
         private void Next()
         {
-            var zipcodeModel = App.Current.Services.GetService<FingerprintRegistrationProcessingViewModel>();
-            zipcodeModel.ZipCode = zipcode;
+            var fpRegistrationProcessingViewModel = App.Current.Services.GetService<FingerprintRegistrationProcessingViewModel>();
+            fpRegistrationProcessingViewModel.ZipCode = zipcode;
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
             {
                 UserControlType = typeof(FingerprintRegistrationControl),
