@@ -256,8 +256,7 @@ namespace Ui.Kiosk
                 allLanguageList = languageGet;
                 if (LanguageSearchText.Length > 2)
                 {
-                    var allL = allLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
-                    allLanguageList = allL;
+                    allLanguageList = allLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
                     DisplayList();
                 }
                 else
