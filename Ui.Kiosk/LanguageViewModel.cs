@@ -213,8 +213,8 @@ namespace Ui.Kiosk
             if (LanguageSearchText.Length > 2)
             {
                 DefaultLanguage = Enums.defaultLanguages.Select;
-                var original = firstLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
-                allLanguageList = original.OrderBy(x => x.Key).ToList();
+                var matches = firstLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
+                allLanguageList = matches.OrderBy(x => x.Key).ToList();
                 DisplayList();
             }
             else if(LanguageSearchText.Length == 0)
@@ -244,16 +244,16 @@ namespace Ui.Kiosk
                         break;
                 }
 
-                var languageGet = new List<DataModel.Language>();
+                var languagesForCode = new List<DataModel.Language>();
                 foreach (var item in firstLanguageList)
                 {
                     if (item.Code == language)
                     {
-                        languageGet.Add(item);
+                        languagesForCode.Add(item);
                     }
                 }
 
-                allLanguageList = languageGet;
+                allLanguageList = languagesForCode;
                 if (LanguageSearchText.Length > 2)
                 {
                     allLanguageList = allLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
