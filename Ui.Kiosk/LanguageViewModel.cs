@@ -159,8 +159,8 @@ namespace Ui.Kiosk
         private ILanguageService languageService;
         private IEquipmentRepository equipmentRepository;
 
-        private List<DataModel.Language> firstLanguageList;
-        private List<DataModel.Language> allLanguageList;
+        private List<DataModel.Language> loadedLanguageList;
+        private List<DataModel.Language> shownLanguageList;
         private bool isValueChanged;
         public LanguageViewModel(ILanguageService languageService, IEquipmentRepository equipmentRepository)
         {
@@ -183,10 +183,10 @@ namespace Ui.Kiosk
         private void Loaded()
         {
             DefaultLanguage = Enums.defaultLanguages.Select;
-            firstLanguageList = equipmentRepository.GetAllLanguages();
+            loadedLanguageList = equipmentRepository.GetAllLanguages();
             isValueChanged = false;
             LanguageSearchText = string.Empty;
-            allLanguageList = new List<DataModel.Language>();
+            shownLanguageList = new List<DataModel.Language>();
             GetLanguageValues();
             DisplayList();
 
@@ -198,7 +198,7 @@ namespace Ui.Kiosk
 
         public void SaveValueChanges(string LanguageModelKey, string LanguageModelValue, string LanguageCode)
         {
-            foreach (var item in allLanguageList)
+            foreach (var item in shownLanguageList)
             {
                 if(item.Key==LanguageModelKey && item.Code == LanguageCode && item.Value != LanguageModelValue)
                 {
@@ -213,8 +213,8 @@ namespace Ui.Kiosk
             if (LanguageSearchText.Length > 2)
             {
                 DefaultLanguage = Enums.defaultLanguages.Select;
-                var matches = firstLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
-                allLanguageList = matches.OrderBy(x => x.Key).ToList();
+                var matches = loadedLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
+                shownLanguageList = matches.OrderBy(x => x.Key).ToList();
                 DisplayList();
             }
             else if(LanguageSearchText.Length == 0)
@@ -245,7 +245,7 @@ namespace Ui.Kiosk
                 }
 
                 var languagesForCode = new List<DataModel.Language>();
-                foreach (var item in firstLanguageList)
+                foreach (var item in loadedLanguageList)
                 {
                     if (item.Code == language)
                     {
@@ -253,10 +253,10 @@ namespace Ui.Kiosk
                     }
                 }
 
-                allLanguageList = languagesForCode;
+                shownLanguageList = languagesForCode;
                 if (LanguageSearchText.Length > 2)
                 {
-                    allLanguageList = allLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
+                    shownLanguageList = shownLanguageList.Where(x => x.Key.ToLower().Contains(LanguageSearchText.ToLower()) || x.Value.ToLower().Contains(LanguageSearchText.ToLower())).ToList();
                     DisplayList();
                 }
                 else
@@ -269,9 +269,9 @@ namespace Ui.Kiosk
         private void DisplayList()
         {
             LanguageValueList.Clear();
-            if (allLanguageList != null)
+            if (shownLanguageList != null)
             {
-                foreach (var item in allLanguageList)
+                foreach (var item in shownLanguageList)
                 {
                     var enumerable = new List<LanguageModel>();
                     var languageModel = new LanguageModel
@@ -310,7 +310,7 @@ namespace Ui.Kiosk
 
         private void Save()
         {
-            equipmentRepository.AddLanguages(allLanguageList);
+            equipmentRepository.AddLanguages(shownLanguageList);
             isValueChanged = false;
         }
     }
