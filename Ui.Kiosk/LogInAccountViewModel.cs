@@ -249,7 +249,6 @@ namespace Ui.Kiosk
 
         private void KeyboardMessage(KeyboardWindowMessage m)
         {
-            var inputScope = m.InputScope;
             SelectedTextBox = m.TextBoxName;
             TextBoxNameUpdate();
            
