@@ -471,7 +471,6 @@ namespace Ui.Kiosk
 
         private void KeyboardMessage(KeyboardWindowMessage m)
         {
-            string inputScope = m.InputScope;
             SelectedTextBox = m.TextBoxName;
             TextBoxNameUpdate();
             if (m.isKeyboardOpen)
