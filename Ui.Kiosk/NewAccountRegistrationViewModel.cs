@@ -389,11 +389,11 @@ namespace Ui.Kiosk
             storedValueActivity = sessionService.GetActivity<IStoredValueActivity>(true);
             WeakReferenceMessenger.Default.Register<KeyboardWindowMessage>(this, (r, m) => { KeyboardMessage(m); });
 
-            KeyboardViewModel keyboardView = App.Current.Services.GetService<KeyboardViewModel>();
-            keyboardView.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
-            keyboardView.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Default";
-            keyboardView.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = "NewRegisterName";
-            keyboardView.isEmptyTextboxAsDefault = true;
+            KeyboardViewModel keyboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
+            keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
+            keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Default";
+            keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = "NewRegisterName";
+            keyboardViewModel.isEmptyTextboxAsDefault = true;
             if (transaction?.StoredValueInfo != null)
             {
                 AccountInfo accountInfo = transaction.StoredValueInfo;
@@ -414,7 +414,7 @@ namespace Ui.Kiosk
                 }
                 NumberEntryForPasswords = string.Empty;
                 HideEntryForPasswords = string.Empty;
-                keyboardView.KeyboardWindowMessageForOpeningKeyboard.AllUserEntry = NewRegisterName;
+                keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.AllUserEntry = NewRegisterName;
             }
             else
             {
@@ -427,7 +427,7 @@ namespace Ui.Kiosk
                 HideEntryForPasswords = string.Empty;
                 this.SMSChecked = false;
                 this.EmailChecked = false;
-                keyboardView.KeyboardWindowMessageForOpeningKeyboard.MakeInitialCapital = true;
+                keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.MakeInitialCapital = true;
             }
             EyeIcon = "/Ui.Kiosk;component/Images/hideEyeIcon.png";
             NameErrorTextVisibility = Visibility.Collapsed;
