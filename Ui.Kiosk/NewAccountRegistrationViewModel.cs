@@ -579,7 +579,7 @@ namespace Ui.Kiosk
                 return;
             }
             transaction = new TransactionData();
-            string tempPhoneNumber = Regex.Replace(NewRegisterPhoneNumber, "[^\\d]", "");
+            string phoneNumberDigits = Regex.Replace(NewRegisterPhoneNumber, "[^\\d]", "");
             if (string.IsNullOrEmpty(NewRegisterEmail))
             {
                 EmailErrorText = "Email is Required";
@@ -636,7 +636,7 @@ namespace Ui.Kiosk
             !string.IsNullOrEmpty(NewRegisterPin) && NewRegisterPin.Length >= 6 && !string.IsNullOrEmpty(NewRegisterEmail) &&
             !string.IsNullOrEmpty(NewRegisterPhoneNumber))
             {
-                if (!phoneNumberValidator.IsValid(tempPhoneNumber) || tempPhoneNumber.Length < 10)
+                if (!phoneNumberValidator.IsValid(phoneNumberDigits) || phoneNumberDigits.Length < 10)
                 {
                     PhoneNumberErrorText = "Please Enter a Valid Phone Number";
                     PhoneNumberErrorTextVisibility = Visibility.Visible;
@@ -646,8 +646,8 @@ namespace Ui.Kiosk
                     EmailErrorText = "Please Enter a Valid Email";
                     EmailErrorTextVisibility = Visibility.Visible;
                 }
-                if (emailValidator.IsValid(NewRegisterEmail) && phoneNumberValidator.IsValid(tempPhoneNumber)
-                    && tempPhoneNumber.Length >= 10)
+                if (emailValidator.IsValid(NewRegisterEmail) && phoneNumberValidator.IsValid(phoneNumberDigits)
+                    && phoneNumberDigits.Length >= 10)
                 //if the phone number and email passes validation move to processing control
                 {
                     EmailErrorTextVisibility = Visibility.Collapsed;
@@ -658,7 +658,7 @@ namespace Ui.Kiosk
                         FirstName = NewRegisterName,
                         LastName = NewRegisterLastName,
                         Email = NewRegisterEmail,
-                        PhoneNumber = tempPhoneNumber,
+                        PhoneNumber = phoneNumberDigits,
                         PinNumber = NumberEntryForPasswords,
                         AccountId = BarcodeNumber,
                         isSMSChecked = SMSChecked,
