@@ -482,11 +482,11 @@ namespace Ui.Kiosk
                     CopyforPin = m;
                     HideEntryForPasswords = m.HideEntryForPasswords;
                     NumberEntryForPasswords = m.AllUserEntry;
-                    propertyInfo.SetValue((App.Current.Services.GetService<NewAccountRegistrationViewModel>()), HideEntryForPasswords);
+                    propertyInfo.SetValue(App.Current.Services.GetService<NewAccountRegistrationViewModel>(), HideEntryForPasswords);
                 }
                 else
                 {
-                    propertyInfo.SetValue((App.Current.Services.GetService<NewAccountRegistrationViewModel>()), SelectedTextBoxText);
+                    propertyInfo.SetValue(App.Current.Services.GetService<NewAccountRegistrationViewModel>(), SelectedTextBoxText);
                     return;
                 }
             }
