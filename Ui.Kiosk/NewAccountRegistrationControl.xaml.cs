@@ -31,23 +31,23 @@ namespace Ui.Kiosk
 
 		private void OpenKeyboard(KeyboardWindowMessage m)
 		{
-			TextBlock firstName = new TextBlock();
+			TextBlock watermarkTextBlock = new TextBlock();
 
 			var newTextBoxControl = FindName(m.TextBoxName) as NewTextBoxControl;
-			var stackPanel = newTextBoxControl?.Content as System.Windows.Controls.Grid;
-			if (stackPanel != null)
+			var grid = newTextBoxControl?.Content as System.Windows.Controls.Grid;
+			if (grid != null)
 			{
-				firstName = stackPanel.Children[0] as TextBlock ?? firstName;
+				watermarkTextBlock = grid.Children[0] as TextBlock ?? watermarkTextBlock;
 			}
 
 			if (m.isKeyboardOpen)
 			{
-				firstName.Visibility = Visibility.Visible;
+				watermarkTextBlock.Visibility = Visibility.Visible;
 				KeyBoard.Height = new GridLength(1.5, GridUnitType.Star);
 			}
 			else
 			{
-				firstName.Visibility = Visibility.Collapsed;
+				watermarkTextBlock.Visibility = Visibility.Collapsed;
 				KeyBoard.Height = new GridLength(0, GridUnitType.Star);
 			}
 		}
