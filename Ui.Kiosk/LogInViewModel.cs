@@ -163,9 +163,9 @@ namespace Ui.Kiosk
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage { Notification = "CloseAccountPage" });
         }
 
-        private void EnterNumber(string num)
+        private void EnterNumber(string digit)
         {
-            password += num;
+            password += digit;
             DisplayPasswordChars();
         }
 
