@@ -663,11 +663,11 @@ namespace Ui.Kiosk
 			}
 		}
 
-		private void SwitchView(object obj)
+		private void SwitchView(object viewType)
 		{
-			if (currentView.GetType() != (Type)obj)
+			if (currentView.GetType() != (Type)viewType)
 			{
-				CurrentView = (UserControl)Activator.CreateInstance((Type)obj);
+				CurrentView = (UserControl)Activator.CreateInstance((Type)viewType);
 			}
 		}
 
