@@ -743,7 +743,7 @@ namespace Ui.Kiosk
 			}
 		}
 
-		private void OnToggleAdminMenu(AdministrativeMenuMessage obj)
+		private void OnToggleAdminMenu(AdministrativeMenuMessage message)
 		{
 			shoppingCartService.EmptyCart();
 
@@ -760,16 +760,16 @@ namespace Ui.Kiosk
 
 			CloseDialog();
 
-			if (obj.UserControlType != null)
+			if (message.UserControlType != null)
 			{
-				if ((obj.UserControlType == typeof(AdminMainMenuControl)) && (CurrentView.GetType() != typeof(AdminMainMenuControl)))
+				if ((message.UserControlType == typeof(AdminMainMenuControl)) && (CurrentView.GetType() != typeof(AdminMainMenuControl)))
 				{
 					sessionService.ActivityAlert("AdminMenuOpened", string.Empty);
 				}
 
-				if (obj.UserControlType == typeof(AdminMainMenuControl))
+				if (message.UserControlType == typeof(AdminMainMenuControl))
 				{
-					if (obj.Notification == "ExitAdminMainMenu")
+					if (message.Notification == "ExitAdminMainMenu")
 					{
 						WindowTopmost = setWindowTopmost;
 					}
@@ -783,9 +783,9 @@ namespace Ui.Kiosk
 					WindowTopmost = setWindowTopmost;
 				}
 
-				if (CurrentView.GetType() != obj.UserControlType)
+				if (CurrentView.GetType() != message.UserControlType)
 				{
-					SwitchView(obj.UserControlType);
+					SwitchView(message.UserControlType);
 				}
 			}
 			else
@@ -913,7 +913,7 @@ namespace Ui.Kiosk
 			}
 		}
 
-		private void OnToggleOutOfService(OutOfServiceMessage obj)
+		private void OnToggleOutOfService(OutOfServiceMessage message)
 		{
 			if (screenSaverTimer.Enabled)
 			{
