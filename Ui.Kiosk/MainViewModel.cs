@@ -258,8 +258,8 @@ namespace Ui.Kiosk
 			barcodeScanner.BarcodeScanned += Bcs_BarcodeScanned;
 			billValidator = deviceService.GetDevice<IBillValidator>();
 			billValidator.DeviceAlert += BillValidator_DeviceAlert;
-			shoppingCartService.ShoppingCartMaxAmountExceeded += CreditHandlerService_ShoppingCartMaxAmountExceeded;
-			shoppingCartService.ShoppingCartMaxQuantityExceeded += CreditHandlerService_ShoppingCartMaxQuantityExceeded;
+			shoppingCartService.ShoppingCartMaxAmountExceeded += ShoppingCartService_ShoppingCartMaxAmountExceeded;
+			shoppingCartService.ShoppingCartMaxQuantityExceeded += ShoppingCartService_ShoppingCartMaxQuantityExceeded;
 
 			fingerprintScanner = deviceService.GetDevice<IFingerprintScanner>();
 			fingerprintScanner.FingerprintScanned += FingerprintScanner_FingerprintScanned;
@@ -334,8 +334,8 @@ namespace Ui.Kiosk
 			screenSaverTimer.Elapsed -= OnStartScreenSaver;
 			barcodeScanner.BarcodeScanned -= Bcs_BarcodeScanned;
 			billValidator.DeviceAlert -= BillValidator_DeviceAlert;
-			shoppingCartService.ShoppingCartMaxAmountExceeded -= CreditHandlerService_ShoppingCartMaxAmountExceeded;
-			shoppingCartService.ShoppingCartMaxQuantityExceeded -= CreditHandlerService_ShoppingCartMaxQuantityExceeded;
+			shoppingCartService.ShoppingCartMaxAmountExceeded -= ShoppingCartService_ShoppingCartMaxAmountExceeded;
+			shoppingCartService.ShoppingCartMaxQuantityExceeded -= ShoppingCartService_ShoppingCartMaxQuantityExceeded;
 			fingerprintScanner.FingerprintScanned -= FingerprintScanner_FingerprintScanned;
 
 			WeakReferenceMessenger.Default.Unregister<DialogWindowMessage>(this);
@@ -480,7 +480,7 @@ namespace Ui.Kiosk
 			});
 		}
 
-		private void CreditHandlerService_ShoppingCartMaxAmountExceeded(object sender, string e)
+		private void ShoppingCartService_ShoppingCartMaxAmountExceeded(object sender, string e)
 		{
 			Application.Current.Dispatcher.Invoke(() =>
 			{
@@ -495,7 +495,7 @@ namespace Ui.Kiosk
 			});
 		}
 
-		private void CreditHandlerService_ShoppingCartMaxQuantityExceeded(object sender, string e)
+		private void ShoppingCartService_ShoppingCartMaxQuantityExceeded(object sender, string e)
 		{
 			Application.Current.Dispatcher.Invoke(() =>
 			{
