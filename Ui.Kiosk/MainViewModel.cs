@@ -859,9 +859,9 @@ namespace Ui.Kiosk
 			MakeF4PartVisible(isF4PartOn);
 		}
 
-		public void MakeF4PartVisible(bool isF4PartOnMethod)
+		public void MakeF4PartVisible(bool visible)
 		{
-			if (isF4PartOnMethod)
+			if (visible)
 			{
 				F4PartHeight = new GridLength(0.62, GridUnitType.Star);
 				isF4PartOn = true;
