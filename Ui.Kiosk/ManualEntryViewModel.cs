@@ -77,11 +77,11 @@ namespace Ui.Kiosk
         private List<Bill> bills;
         private int InsertedCashAmount;
 
-        public ManualEntryViewModel(ISessionService sessionService, IDeviceService deviceService, ILanguageService lngSvc, IUcbMonitorService UCBMonitorService)
+        public ManualEntryViewModel(ISessionService sessionService, IDeviceService deviceService, ILanguageService languageService, IUcbMonitorService UCBMonitorService)
         {
             this.sessionService = sessionService;
             this.deviceService = deviceService;
-            this.languageService = lngSvc;
+            this.languageService = languageService;
             this.UCBMonitorService = UCBMonitorService;
             barcodes = new List<string>();
             PreviousBarcodes = new StackPanel();
