@@ -237,15 +237,15 @@ namespace Ui.Kiosk
                 };
                 grid.ColumnDefinitions.Add(colDef);
 
-                TextBlock textB = new TextBlock
+                TextBlock textBlock = new TextBlock
                 {
                     TextAlignment = TextAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center,
                     Text = item,
                     Style = Application.Current.FindResource("OperatorPageRegularTextBlock") as Style
                 };
-                Grid.SetColumn(textB, 0);
-                grid.Children.Add(textB);
+                Grid.SetColumn(textBlock, 0);
+                grid.Children.Add(textBlock);
 
                 button.Content = grid;
 
