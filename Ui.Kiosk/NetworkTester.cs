@@ -11,12 +11,12 @@ namespace Ui.Kiosk
 	{
 		private static HttpClient client;
 
-		public static string ToQueryString(this Dictionary<string, string> nvc)
+		public static string ToQueryString(this Dictionary<string, string> parameters)
 		{
 			StringBuilder sb = new StringBuilder();
 			bool first = true;
 
-			foreach (KeyValuePair<string, string> pair in nvc)
+			foreach (KeyValuePair<string, string> pair in parameters)
 			{
 				if (!first)
 				{
