@@ -87,10 +87,10 @@ namespace Ui.Kiosk
 			}
 
 			basicUri = new Uri(uri + action + qs);
-			HttpRequestMessage task = new HttpRequestMessage(method, basicUri);
+			HttpRequestMessage request = new HttpRequestMessage(method, basicUri);
 			ServicePoint sp = ServicePointManager.FindServicePoint(basicUri);
 			sp.ConnectionLeaseTimeout = (int)TimeSpan.FromSeconds(20).TotalMilliseconds;
-			return task;
+			return request;
 		}
 	}
 }
