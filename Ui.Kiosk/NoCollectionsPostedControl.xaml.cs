@@ -26,18 +26,18 @@ namespace Ui.Kiosk
                 CanvasOut.Visibility = Visibility.Visible;
                 RectangeleGrid.Visibility = Visibility.Collapsed;
 
-                var w = CanvasOut.ActualHeight;
-                var h = CanvasOut.ActualWidth;
-                if (w > h)
+                var height = CanvasOut.ActualHeight;
+                var width = CanvasOut.ActualWidth;
+                if (height > width)
                 {
-                    CircularBorder.Width = h;
-                    CircularBorder.Height = h;
+                    CircularBorder.Width = width;
+                    CircularBorder.Height = width;
                     CanvasOut.VerticalAlignment = VerticalAlignment.Center;
                 }
                 else
                 {
-                    CircularBorder.Width = w;
-                    CircularBorder.Height = w;
+                    CircularBorder.Width = height;
+                    CircularBorder.Height = height;
                 }
 
             }
