@@ -25,31 +25,31 @@ namespace Ui.Kiosk
                 CanvasOut.Visibility = Visibility.Visible;
                 RectangeleGrid.Visibility = Visibility.Collapsed;
 
-                var w = CanvasOut.ActualHeight;
-                var h = CanvasOut.ActualWidth;
+                var height = CanvasOut.ActualHeight;
+                var width = CanvasOut.ActualWidth;
                 var strokethickness = 35;
                 double circumference;
-                if (w > h) {
-                    circumference = Math.PI * ((h - strokethickness));
-                    RingCanvas.Width = h;
-                    RingEllipse.Width = h;
-                    RingEllipse.Height = h;
-                    RingCanvas.Width = h;
-                    RingCanvas.Height = h;
-                    CircularBorder.Width = h;
-                    CircularBorder.Height = h;
+                if (height > width) {
+                    circumference = Math.PI * ((width - strokethickness));
+                    RingCanvas.Width = width;
+                    RingEllipse.Width = width;
+                    RingEllipse.Height = width;
+                    RingCanvas.Width = width;
+                    RingCanvas.Height = width;
+                    CircularBorder.Width = width;
+                    CircularBorder.Height = width;
                     CanvasOut.VerticalAlignment = VerticalAlignment.Center;
                 }
                 else
                 {
-                    circumference = Math.PI * ((w - strokethickness));
-                    RingCanvas.Width = w;
-                    RingEllipse.Width = w;
-                    RingEllipse.Height = w;
-                    RingCanvas.Width = w;
-                    RingCanvas.Height = w;
-                    CircularBorder.Width = w;
-                    CircularBorder.Height = w;
+                    circumference = Math.PI * ((height - strokethickness));
+                    RingCanvas.Width = height;
+                    RingEllipse.Width = height;
+                    RingEllipse.Height = height;
+                    RingCanvas.Width = height;
+                    RingCanvas.Height = height;
+                    CircularBorder.Width = height;
+                    CircularBorder.Height = height;
                 }
                 
                 // Line takes 90% of the circumference, the gap the rest
