@@ -395,7 +395,6 @@ namespace Ui.Kiosk
 
         private void KeyboardMessage(KeyboardWindowMessage m)
         {
-            string name = m.InputScope;
             SelectedTextBox = m.TextBoxName;
             TextBoxNameUpdate();
             if (m.isKeyboardOpen)
