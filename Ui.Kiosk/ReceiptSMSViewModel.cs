@@ -130,7 +130,6 @@ namespace Ui.Kiosk
         }
         private void KeyboardMessage(KeyboardWindowMessage m)
         {
-            var scope = m.InputScope;
             var isKeyboardOpen = m.isKeyboardOpen;
             SelectedTextBox = m.TextBoxName;
             TextBoxNameUpdate();
