@@ -54,7 +54,7 @@ namespace Ui.Kiosk
         private ObservableCollection<Button> displayButtonList;
         private IConfigurationService configuration;
         private bool isAgeRestrictionOn;
-        private Style ButtonList;
+        private Style productButtonStyle;
 
         /// <summary>
         /// Return to Welcome command.
@@ -308,9 +308,9 @@ namespace Ui.Kiosk
             kbvm.KeyboardWindowMessageForOpeningKeyboard.MakeInitialCapital = true;
 
             if (SystemParameters.WorkArea.Width < SystemParameters.WorkArea.Height)
-                ButtonList = Application.Current.FindResource("ProductButton") as Style;
+                productButtonStyle = Application.Current.FindResource("ProductButton") as Style;
             else
-                ButtonList = Application.Current.FindResource("ProductButtonRectangle") as Style;
+                productButtonStyle = Application.Current.FindResource("ProductButtonRectangle") as Style;
             GetText();
         }//end ViewLoaded
 
@@ -381,7 +381,7 @@ namespace Ui.Kiosk
                     {
                         Content = product.Name.ToUpper().Trim() ?? "",
                         Uid = product.Price.ToString("c").Trim() ?? "",
-                        Style = ButtonList
+                        Style = productButtonStyle
                     };
                     button.Click += (s, args) => { SelectProduct(product); };
                     DisplayButtonList.Add(button);
