@@ -31,7 +31,7 @@ namespace Ui.Kiosk
     {
         #region Private Member Variables
         #region Private Services and Repositories
-        private Timer t;
+        private Timer updateTimer;
         private Timer tForUiUpdate;
         private string workingText;
         private string SelectedTempature;
@@ -940,7 +940,7 @@ namespace Ui.Kiosk
             CopyToSerialCommand = new RelayCommand(()=>CopyToSerial());
             CopyToTVIDCommand = new RelayCommand(()=>CopyToTVID());
             CopyToNameCommand = new RelayCommand(()=>CopyToName());
-            t = new Timer(3000);
+            updateTimer = new Timer(3000);
             tForUiUpdate = new Timer(1000);
             SelectedTempature = "F";
             CountdownValuesFinal = new ObservableCollection<TempatureCountDown>();
@@ -1028,9 +1028,9 @@ namespace Ui.Kiosk
             GetTemperatures();
 
             
-            t.Elapsed += RunUpdate;
+            updateTimer.Elapsed += RunUpdate;
             tForUiUpdate.Elapsed += UpdateUI;
-            t.Start();
+            updateTimer.Start();
             tempMonitorService.CountDownStart += TempMonitorService_CountDownStart;
         }
 
@@ -1046,9 +1046,9 @@ namespace Ui.Kiosk
         /// </summary>
         void ViewUnloaded()
         {
-            t.Elapsed -= RunUpdate;
+            updateTimer.Elapsed -= RunUpdate;
             tForUiUpdate.Elapsed -= UpdateUI;
-            t.Stop();
+            updateTimer.Stop();
             tempMonitorService.CountDownStart -= TempMonitorService_CountDownStart;
         }
         
