@@ -1127,9 +1127,9 @@ namespace Ui.Kiosk
 
         public void GetTemperatures()
         {
-            const int celsiusOffset = 32;
-            const int secondsPerFahrenheit = 5;
-            const int secondsPerCelsius = 9;
+            const int fahrenheitOffset = 32;
+            const int celsiusDegrees = 5;
+            const int fahrenheitDegrees = 9;
             
             T1Setting = TempMonitorToString(1);
             T2Setting = TempMonitorToString(2);
@@ -1165,11 +1165,11 @@ namespace Ui.Kiosk
             decimal? t1, t2, t3, t4, t5;
             if (SelectedTempature == "C")
             {
-                t1 = (temps[1] - celsiusOffset) * secondsPerFahrenheit / secondsPerCelsius;
-                t2 = (temps[2] - celsiusOffset) * secondsPerFahrenheit / secondsPerCelsius;
-                t3 = (temps[3] - celsiusOffset) * secondsPerFahrenheit / secondsPerCelsius;
-                t4 = (temps[4] - celsiusOffset) * secondsPerFahrenheit / secondsPerCelsius;
-                t5 = (temps[5] - celsiusOffset) * secondsPerFahrenheit / secondsPerCelsius;
+                t1 = (temps[1] - fahrenheitOffset) * celsiusDegrees / fahrenheitDegrees;
+                t2 = (temps[2] - fahrenheitOffset) * celsiusDegrees / fahrenheitDegrees;
+                t3 = (temps[3] - fahrenheitOffset) * celsiusDegrees / fahrenheitDegrees;
+                t4 = (temps[4] - fahrenheitOffset) * celsiusDegrees / fahrenheitDegrees;
+                t5 = (temps[5] - fahrenheitOffset) * celsiusDegrees / fahrenheitDegrees;
             }
             else
             {
