@@ -51,7 +51,7 @@ namespace Ui.Kiosk
         }
         private void Back()
         {
-            WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(Kiosk.RedeemPromoCodeControl), Notification = "RedeemPromoCode" });
+            WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(RedeemPromoCodeControl), Notification = "RedeemPromoCode" });
         }
     }
 }
