@@ -26,33 +26,22 @@ namespace Ui.Kiosk
             {
                 CanvasOut.Visibility = Visibility.Visible;
                 RectangeleGrid.Visibility = Visibility.Collapsed;
-                const double localcircelRatio = 0.9;
 
                 var localcHight = CanvasOut.ActualHeight;
                 var localcWidth = CanvasOut.ActualWidth;
-                const double localoutSize = 35.0;
 
 
-                double localCircumference;
                 if (localcHight > localcWidth)
                 {
-                    localCircumference = Math.PI * (localcWidth - localoutSize);
                     CircularBorder.Width = localcWidth;
                     CircularBorder.Height = localcWidth;
                     CanvasOut.VerticalAlignment = VerticalAlignment.Center;
                 }
                 else
                 {
-                    localCircumference = Math.PI * (localcHight - localoutSize);
                     CircularBorder.Width = localcHight;
                     CircularBorder.Height = localcHight;
                 }
-
-
-
-
-                var localRingPart = localCircumference * localcircelRatio;
-
             }
             else
             {
