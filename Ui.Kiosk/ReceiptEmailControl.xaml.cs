@@ -21,9 +21,9 @@ namespace Ui.Kiosk
         {
             TextBlock LocalPlaceholder = new TextBlock();
 
-            if (CustomerEmail.Content is Grid localTextBox)
+            if (CustomerEmail.Content is Grid grid)
             {
-                LocalPlaceholder = localTextBox.Children[0] as TextBlock;
+                LocalPlaceholder = grid.Children[0] as TextBlock;
             }
 
             if (isKeyboardOpen)

@@ -36,9 +36,9 @@ namespace Ui.Kiosk
         {
             TextBlock LocalPlaceholder = new TextBlock();
 
-            if (CustomerPhoneNumber.Content is Grid localTextBox)
+            if (CustomerPhoneNumber.Content is Grid grid)
             {
-                LocalPlaceholder = localTextBox.Children[0] as TextBlock;
+                LocalPlaceholder = grid.Children[0] as TextBlock;
             }
 
             if (isKeyboardOpen)
