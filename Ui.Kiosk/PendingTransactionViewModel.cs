@@ -263,9 +263,7 @@ namespace Ui.Kiosk
                 var saleData = new XmlDocument();
                 saleData.LoadXml(transaction.SaleData);
                 var amount = saleData.SelectNodes("/Sale/GrandTotal");
-                var saleData2 = new XmlDocument();
-                saleData2.LoadXml(transaction.SaleData);
-                var payment = saleData2.SelectNodes("/Sale/PaymentTypeId");
+                var payment = saleData.SelectNodes("/Sale/PaymentTypeId");
                 var pendingTransaction = new PendingTransaction()
                 {
                     TransactionID = transaction.TransactionId2,
