@@ -60,7 +60,7 @@ namespace Ui.Kiosk
                 var ringPart = circumference * circelRatio;
                 var filePart = circumference - ringPart;
                 RingEllipse.StrokeDashArray = new DoubleCollection(new double[] { Math.Floor(ringPart / outSize), Math.Floor(filePart / outSize) });
-                RingEllipse.StrokeThickness = 35;
+                RingEllipse.StrokeThickness = outSize;
             }
             else
             {
