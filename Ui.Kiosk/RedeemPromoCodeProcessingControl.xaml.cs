@@ -58,8 +58,8 @@ namespace Ui.Kiosk
 
 
                 var ringPart = circumference * circelRatio;
-                var filePart = circumference - ringPart;
-                RingEllipse.StrokeDashArray = new DoubleCollection(new double[] { Math.Floor(ringPart / outSize), Math.Floor(filePart / outSize) });
+                var gapPart = circumference - ringPart;
+                RingEllipse.StrokeDashArray = new DoubleCollection(new double[] { Math.Floor(ringPart / outSize), Math.Floor(gapPart / outSize) });
                 RingEllipse.StrokeThickness = outSize;
             }
             else
