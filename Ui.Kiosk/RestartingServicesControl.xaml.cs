@@ -16,7 +16,7 @@ namespace Ui.Kiosk
         public RestartingServicesControl()
         {
             InitializeComponent();
-            DataContext = (RestartingServicesViewModel)App.Current.Services.GetService<RestartingServicesViewModel>();
+            DataContext = App.Current.Services.GetService<RestartingServicesViewModel>();
         }
 
         private void Loadded(object sender, RoutedEventArgs e)
