@@ -62,7 +62,7 @@ namespace Ui.Kiosk
 
         private void RedeemPromoActivity_RedeemPromoFailure(object sender, TransactionData e)
         {
-            App.Current.Dispatcher.Invoke((Action)delegate
+            App.Current.Dispatcher.Invoke(delegate
             {                
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(Kiosk.RedeemPromoCodeFailureControl), Notification = "RedeemPromoCodeFailure" });
             });
@@ -70,7 +70,7 @@ namespace Ui.Kiosk
 
         private void RedeemPromoActivity_RedeemPromoSuccess(object sender, TransactionData e)
         {
-            App.Current.Dispatcher.Invoke((Action)delegate
+            App.Current.Dispatcher.Invoke(delegate
             {
                 var viewModel = App.Current.Services.GetService<RedeemPromoCodeSuccessViewModel>();
                 viewModel.SetRedeemedCredit(decimal.Parse(e.StoredValueInfo.Attributes["Redeemed_Credit"] ?? "0.00"));
