@@ -102,7 +102,7 @@ namespace Ui.Kiosk
 			KeyboardViewModel keyboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
 			keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
 			keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Default";
-			keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = "PromoCode"; ;
+			keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = "PromoCode";
 			keyboardViewModel.isEmptyTextboxAsDefault = true;
 		}
 		private void ViewUnloaded()
@@ -112,7 +112,6 @@ namespace Ui.Kiosk
 		}
 		private void KeyboardMessage(KeyboardWindowMessage m)
 		{
-			string inputScope = m.InputScope;
 			SelectedTextBox = m.TextBoxName;
 			TextBoxNameUpdate();
 			if (m.isKeyboardOpen)
