@@ -663,7 +663,7 @@ namespace Ui.Kiosk
             }
 
 
-            TimeSpan translatedTime = TimeSpan.FromSeconds(2);
+            TimeSpan translatedTime = TimeSpan.FromSeconds(PROMO_ANIMATION_DURATION);
             TranslateTransform translatedMessage = new TranslateTransform(0, 200);
             DoubleAnimation animation1 = new DoubleAnimation { From = 1, To = 0, Duration = new Duration(translatedTime), BeginTime = TimeSpan.FromSeconds(adDisplayTimeInSeconds) };
             DoubleAnimation animation2 = new DoubleAnimation { From = 200, To = 0, Duration = new Duration(translatedTime), BeginTime = TimeSpan.FromSeconds(PROMO_ANIMATION_DURATION), EasingFunction = new SineEase { EasingMode = EasingMode.EaseOut } };
