@@ -224,8 +224,8 @@ namespace Ui.Kiosk
             {
                 if (vast.Ad != null)
                 {
-                    VASTADInLine vAst = (VASTADInLine)vast.Ad[0].Item;
-                    VASTADInLineCreativeLinear linear = (VASTADInLineCreativeLinear)vAst.Creatives[0].Item;
+                    VASTADInLine inLine = (VASTADInLine)vast.Ad[0].Item;
+                    VASTADInLineCreativeLinear linear = (VASTADInLineCreativeLinear)inLine.Creatives[0].Item;
                     string mediaUri = linear.MediaFiles[0].Value;
                     string guid = linear.MediaFiles[0].id;
 
@@ -333,8 +333,8 @@ namespace Ui.Kiosk
                     if (vast != null && adVengo != null)
                     {
                         adId = vast.Ad[0].id;
-                        VASTADInLine vAst = (VASTADInLine)vast.Ad[0].Item;
-                        VASTADInLineCreative creative = vAst.Creatives[0];
+                        VASTADInLine inLine = (VASTADInLine)vast.Ad[0].Item;
+                        VASTADInLineCreative creative = inLine.Creatives[0];
                         creativeId = creative.id;
                         CreateAdDisplay(adVengo);
 
@@ -665,8 +665,8 @@ namespace Ui.Kiosk
 
             TimeSpan translatedTime = TimeSpan.FromSeconds(PROMO_ANIMATION_DURATION);
             TranslateTransform translatedMessage = new TranslateTransform(0, 200);
-            DoubleAnimation animation1 = new DoubleAnimation { From = 1, To = 0, Duration = new Duration(translatedTime), BeginTime = TimeSpan.FromSeconds(adDisplayTimeInSeconds) };
-            DoubleAnimation animation2 = new DoubleAnimation { From = 200, To = 0, Duration = new Duration(translatedTime), BeginTime = TimeSpan.FromSeconds(PROMO_ANIMATION_DURATION), EasingFunction = new SineEase { EasingMode = EasingMode.EaseOut } };
+            DoubleAnimation fadeOutAnimation = new DoubleAnimation { From = 1, To = 0, Duration = new Duration(translatedTime), BeginTime = TimeSpan.FromSeconds(adDisplayTimeInSeconds) };
+            DoubleAnimation slideInAnimation = new DoubleAnimation { From = 200, To = 0, Duration = new Duration(translatedTime), BeginTime = TimeSpan.FromSeconds(PROMO_ANIMATION_DURATION), EasingFunction = new SineEase { EasingMode = EasingMode.EaseOut } };
 
             TextBlock tb = new TextBlock() { Style = textStyle, Foreground = nextColorSet.Secondary };
             tb.Text = BannerMessage;
@@ -676,15 +676,15 @@ namespace Ui.Kiosk
 
             bannerHolder.Children.Add(messageViewbox);
             bannerHolder.RenderTransform = translatedMessage;
-            bannerHolder.RenderTransform.BeginAnimation(TranslateTransform.YProperty, animation2);
+            bannerHolder.RenderTransform.BeginAnimation(TranslateTransform.YProperty, slideInAnimation);
             Grid.SetRow(bannerHolder, 1);
             DisplayContent.Children.Add(bannerHolder);
 
             bannerHolder = DisplayContent.Children[1] as Grid;
             BannerStory = new Storyboard();
-            Storyboard.SetTarget(animation1, bannerHolder);
-            Storyboard.SetTargetProperty(animation1, new PropertyPath(UIElement.OpacityProperty));
-            BannerStory.Children.Add(animation1);
+            Storyboard.SetTarget(fadeOutAnimation, bannerHolder);
+            Storyboard.SetTargetProperty(fadeOutAnimation, new PropertyPath(UIElement.OpacityProperty));
+            BannerStory.Children.Add(fadeOutAnimation);
             BannerStory.Completed += StoryCompleted;
             BannerStory.Begin(bannerHolder);
 
