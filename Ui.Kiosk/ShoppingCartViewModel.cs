@@ -205,9 +205,9 @@ public class ShoppingCartViewModel : ObservableObject
     {
         string topText = Application.Current.Resources["WELCOME_MESSAGE_TOP"] != null ? Application.Current.Resources["WELCOME_MESSAGE_TOP"].ToString() : "WELCOME_MESSAGE_TOP";
         string bottomText = Application.Current.Resources["WELCOME_MESSAGE_BOTTOM"] != null ? Application.Current.Resources["WELCOME_MESSAGE_BOTTOM"].ToString() : "WELCOME_MESSAGE_BOTTOM";
-        string value = Application.Current.Resources["CHECKOUT"] != null ? Application.Current.Resources["CHECKOUT"].ToString() : "CHECKOUT";
+        string checkoutKey = Application.Current.Resources["CHECKOUT"] != null ? Application.Current.Resources["CHECKOUT"].ToString() : "CHECKOUT";
 
-        CheckoutText = languageService.GetValue(value);
+        CheckoutText = languageService.GetValue(checkoutKey);
         QTYText = languageService.GetValue("QTY");
         ModifyText = languageService.GetValue("MODIFY");
         DescriptionText = languageService.GetValue("DESCRIPTION");
