@@ -75,9 +75,9 @@ namespace Ui.Kiosk
             progressBar.Value = e.ProgressPercentage;
             if (progressBar.Value == 100)
             {
-                var wd = new MainWindow();
+                var mainWindow = new MainWindow();
                 Close();
-                wd.Show();
+                mainWindow.Show();
 
             }
 
