@@ -120,7 +120,7 @@ namespace Ui.Kiosk
             sessionService.ActivityDetected(this, "StoredValueCashReloadActivity BillInserted - Denomination:" + e.Denomination.ToString("c"));
             transaction.ReloadAmount += e.Denomination;
             transaction.StoredValueInfo.Balance += e.Denomination;
-            bills.Add(new Bill { Denomination = (decimal)e.Denomination, AcceptedDate = DateTime.Now, TransactionId = transaction.Id.ToString() });
+            bills.Add(new Bill { Denomination = e.Denomination, AcceptedDate = DateTime.Now, TransactionId = transaction.Id.ToString() });
 
             canSubmit = true;
             BillInserted?.Invoke(this, transaction);
