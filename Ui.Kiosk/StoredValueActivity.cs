@@ -363,18 +363,18 @@ namespace Ui.Kiosk
         {
             if (creditHandler.Client is VeCashCard || creditHandler.Client is Demo)
             {
-                TransactionData transaction1 = new TransactionData();
-                transaction1.StoredValueInfo = transaction.StoredValueInfo;
-                transaction1.Barcode = transaction.Barcode;
+                TransactionData newTransaction = new TransactionData();
+                newTransaction.StoredValueInfo = transaction.StoredValueInfo;
+                newTransaction.Barcode = transaction.Barcode;
 
-                SetTransaction(transaction1);
+                SetTransaction(newTransaction);
                 if (creditHandler.Client is Demo d)
                 {
-                    d.StoredValueVECardUpdateInfo(transaction1);
+                    d.StoredValueVECardUpdateInfo(newTransaction);
                 }
                 else
                 {
-                    ((VeCashCard)creditHandler.Client).StoredValueVECardUpdateInfo(transaction1);
+                    ((VeCashCard)creditHandler.Client).StoredValueVECardUpdateInfo(newTransaction);
                 }
             }
         }
