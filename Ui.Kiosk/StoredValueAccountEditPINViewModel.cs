@@ -247,7 +247,6 @@ public class StoredValueAccountEditPINViewModel : ObservableObject
 
     private void KeyboardMessage(KeyboardWindowMessage m)
     {
-        var inputScope = m.InputScope;
         SelectedTextBox = m.TextBoxName;
         TextBoxNameUpdate();
         if (m.isKeyboardOpen)
@@ -384,7 +383,7 @@ public class StoredValueAccountEditPINViewModel : ObservableObject
         {
            
 
-            var getServiceProvider = (App.Current as App).Services.GetService<NewAccountRegistrationViewModel>();
+            var getServiceProvider = App.Current.Services.GetService<NewAccountRegistrationViewModel>();
             getServiceProvider.transaction = storedValueActivity.Transaction;
             getServiceProvider.isUpdatingInfo = true;
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage
