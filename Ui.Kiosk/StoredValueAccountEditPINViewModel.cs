@@ -213,11 +213,11 @@ public class StoredValueAccountEditPINViewModel : ObservableObject
         {
             KeyboardMessage(m);
         });
-        KeyboardViewModel keboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
-        keboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
-        keboardViewModel.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Password";
-        keboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = nameof(NewRegisterPin);
-        keboardViewModel.isEmptyTextboxAsDefault = true;
+        KeyboardViewModel keyboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
+        keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
+        keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Password";
+        keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = nameof(NewRegisterPin);
+        keyboardViewModel.isEmptyTextboxAsDefault = true;
         NewRegisterPin = string.Empty;
         EyeIcon = "/Ui.Kiosk;component/Images/hideEyeIcon.png" ;
         PinErrorTextVisibility = Visibility.Collapsed;
@@ -383,9 +383,9 @@ public class StoredValueAccountEditPINViewModel : ObservableObject
         {
            
 
-            var getServiceProvider = App.Current.Services.GetService<NewAccountRegistrationViewModel>();
-            getServiceProvider.transaction = storedValueActivity.Transaction;
-            getServiceProvider.isUpdatingInfo = true;
+            var registrationViewModel = App.Current.Services.GetService<NewAccountRegistrationViewModel>();
+            registrationViewModel.transaction = storedValueActivity.Transaction;
+            registrationViewModel.isUpdatingInfo = true;
             WeakReferenceMessenger.Default.Send(new DialogWindowMessage
             {
                 UserControlType = typeof(NewAccountRegistrationControl),
