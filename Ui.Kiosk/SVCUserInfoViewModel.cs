@@ -89,8 +89,7 @@ namespace Ui.Kiosk
             IsFirstNameFocused = false;
             svcRegistrationActivity = sessionService.GetActivity<ISVCRegistrationActivity>(true);
             BannerMessage = languageService.GetValue("ENTER_NEW_ACCOUNT_INFO");
-            string text = CardMessage = (string.IsNullOrEmpty(CardNumber) ? string.Empty : (CardNumber ?? ""));
-            CardMessage = text;
+            CardMessage = (string.IsNullOrEmpty(CardNumber) ? string.Empty : (CardNumber ?? ""));
             PasswordText = languageService.GetValue("PASSWORD") + ":";
             PasswordDescColor = Brushes.Gray;
             PasswordMessageText = languageService.GetValue("PASSWORD_REQUIREMENT");
