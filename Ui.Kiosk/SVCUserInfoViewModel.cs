@@ -151,7 +151,7 @@ namespace Ui.Kiosk
 
         private void Next()
         {
-            if (0 + Registration.Validate("FirstName") + Registration.Validate("LastName") + Registration.Validate("AccountName") + Registration.Validate("Password") == 0)
+            if (Registration.Validate("FirstName") + Registration.Validate("LastName") + Registration.Validate("AccountName") + Registration.Validate("Password") == 0)
             {
                 SVCConfirmationViewModel service = App.Current.Services.GetService<SVCConfirmationViewModel>();
                 service.Registration = Registration;
