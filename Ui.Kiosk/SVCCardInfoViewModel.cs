@@ -161,9 +161,9 @@ namespace Ui.Kiosk
         {
             if (!string.IsNullOrEmpty(cardNumber) && Registration.Validate("CSV") == 0)
             {
-                SVCUserInfoViewModel service = App.Current.Services.GetService<SVCUserInfoViewModel>();
-                service.CardNumber = cardNumber;
-                service.Registration = Registration;
+                SVCUserInfoViewModel userInfoViewModel = App.Current.Services.GetService<SVCUserInfoViewModel>();
+                userInfoViewModel.CardNumber = cardNumber;
+                userInfoViewModel.Registration = Registration;
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage
                 {
                     UserControlType = typeof(SVCUserInfoControl),

@@ -94,9 +94,9 @@ namespace Ui.Kiosk
                 StartMessage = string.Format(languageService.GetValue("INVALID_CARD_DETECTED"), Environment.NewLine);
                 return;
             }
-            SVCCardInfoViewModel service = App.Current.Services.GetService<SVCCardInfoViewModel>();
-            service.CardPrefix = e.Substring(e.IndexOf(';') + 1, 4);
-            service.CardLast3 = e.Substring(e.IndexOf('=') - 3, 3);
+            SVCCardInfoViewModel cardInfoViewModel = App.Current.Services.GetService<SVCCardInfoViewModel>();
+            cardInfoViewModel.CardPrefix = e.Substring(e.IndexOf(';') + 1, 4);
+            cardInfoViewModel.CardLast3 = e.Substring(e.IndexOf('=') - 3, 3);
             Application.Current.Dispatcher.Invoke(delegate
             {
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage

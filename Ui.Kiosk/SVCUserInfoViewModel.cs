@@ -153,10 +153,10 @@ namespace Ui.Kiosk
         {
             if (Registration.Validate("FirstName") + Registration.Validate("LastName") + Registration.Validate("AccountName") + Registration.Validate("Password") == 0)
             {
-                SVCConfirmationViewModel service = App.Current.Services.GetService<SVCConfirmationViewModel>();
-                service.Registration = Registration;
-                service.CardMessage = CardMessage;
-                service.CardNumber = CardNumber;
+                SVCConfirmationViewModel confirmationViewModel = App.Current.Services.GetService<SVCConfirmationViewModel>();
+                confirmationViewModel.Registration = Registration;
+                confirmationViewModel.CardMessage = CardMessage;
+                confirmationViewModel.CardNumber = CardNumber;
                 WeakReferenceMessenger.Default.Send(new DialogWindowMessage
                 {
                     UserControlType = typeof(SVCConfirmationControl),
