@@ -89,11 +89,11 @@ namespace Ui.Kiosk
             IsAutoNumberFocused = false;
             IsFullNumberFocused = false;
             svcRegistrationActivity = sessionService.GetActivity<ISVCRegistrationActivity>(true);
-            var flag = configurationService.GetValue(SettingNames.CREDITHANDLER_USAT_CARDREGISTRATIONAUTOFILL, true);
-            CardFullVisible = (flag ? Visibility.Collapsed : Visibility.Visible);
-            CardAutoVisible = (flag ? Visibility.Visible : Visibility.Collapsed);
+            var autoFill = configurationService.GetValue(SettingNames.CREDITHANDLER_USAT_CARDREGISTRATIONAUTOFILL, true);
+            CardFullVisible = (autoFill ? Visibility.Collapsed : Visibility.Visible);
+            CardAutoVisible = (autoFill ? Visibility.Visible : Visibility.Collapsed);
             BannerMessage = languageService.GetValue("FILL_IN_CARD_NUMBER_AND_SECURITY_CODE");
-            Instructions = (flag ? languageService.GetValue("CARD_REGISTRATION_INSTRUCTIONS_AUTO") : languageService.GetValue("CARD_REGISTRATION_INSTRUCTIONS"));
+            Instructions = (autoFill ? languageService.GetValue("CARD_REGISTRATION_INSTRUCTIONS_AUTO") : languageService.GetValue("CARD_REGISTRATION_INSTRUCTIONS"));
             CancelText = languageService.GetValue("CANCEL");
             NextText = languageService.GetValue("NEXT");
             if (PrevRegistration != null)
@@ -106,8 +106,8 @@ namespace Ui.Kiosk
                 Registration = new SVCRegistration();
             }
             await Task.Delay(250);
-            IsAutoNumberFocused = flag;
-            IsFullNumberFocused = !flag;
+            IsAutoNumberFocused = autoFill;
+            IsFullNumberFocused = !autoFill;
         }
 
         private void ViewUnloaded()
