@@ -142,12 +142,12 @@ namespace Ui.Kiosk
                     cardNumber = string.Empty;
                     if (Registration.Validate(value) == 0)
                     {
-                        string text = new string(Registration.CardNumberAuto.Where(char.IsDigit).ToArray());
-                        if (text.Length > 12)
+                        string middleDigits = new string(Registration.CardNumberAuto.Where(char.IsDigit).ToArray());
+                        if (middleDigits.Length > 12)
                         {
-                            text = text.Substring(0, 12);
+                            middleDigits = middleDigits.Substring(0, 12);
                         }
-                        cardNumber = CardPrefix + text + CardLast3;
+                        cardNumber = CardPrefix + middleDigits + CardLast3;
                     }
                 }
                 else
