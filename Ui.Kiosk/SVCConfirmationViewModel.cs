@@ -126,8 +126,8 @@ namespace Ui.Kiosk
             CancelPrevVisible = Visibility.Collapsed;
             SubmitVisible = Visibility.Collapsed;
             OKVisible = Visibility.Collapsed;
-            string text = Registration.EmailIsAccountName ? string.Empty : Registration.AccountName;
-            string password = Registration.EmailIsAccountName ? Registration.AccountName : string.Empty;
+            string accountName = Registration.EmailIsAccountName ? string.Empty : Registration.AccountName;
+            string email = Registration.EmailIsAccountName ? Registration.AccountName : string.Empty;
             await Task.Delay(1000);
         }
 
