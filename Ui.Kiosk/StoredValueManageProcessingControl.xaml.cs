@@ -16,7 +16,7 @@ namespace Ui.Kiosk
         public StoredValueManageProcessingControl()
         {
             InitializeComponent();
-            DataContext = (StoredValueManageProcessingViewModel)App.Current.Services.GetService<StoredValueManageProcessingViewModel>();
+            DataContext = App.Current.Services.GetService<StoredValueManageProcessingViewModel>();
         }
         private void Loadded(object sender, RoutedEventArgs e)
         {

@@ -15,7 +15,7 @@ namespace Ui.Kiosk
         public StoredValueManageUserInputControl()
         {
             InitializeComponent();
-            DataContext = (StoredValueManageUserInputViewModel)App.Current.Services.GetService<StoredValueManageUserInputViewModel>();
+            DataContext = App.Current.Services.GetService<StoredValueManageUserInputViewModel>();
         }
         private void Loadded(object sender, RoutedEventArgs e)
         {
