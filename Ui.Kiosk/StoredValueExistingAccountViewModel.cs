@@ -208,11 +208,11 @@ public class StoredValueExistingAccountViewModel : ObservableObject
         {
             KeyboardMessage(m);
         });
-        KeyboardViewModel keboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
-        keboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
-        keboardViewModel.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Password";
-        keboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = nameof(NewRegisterPin);
-        keboardViewModel.isEmptyTextboxAsDefault = true;
+        KeyboardViewModel keyboardViewModel = App.Current.Services.GetService<KeyboardViewModel>();
+        keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard = new KeyboardWindowMessage();
+        keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.InputScope = "Password";
+        keyboardViewModel.KeyboardWindowMessageForOpeningKeyboard.TextBoxName = nameof(NewRegisterPin);
+        keyboardViewModel.isEmptyTextboxAsDefault = true;
 
         NewRegisterPin = string.Empty;
         NumberEntryForPasswords = string.Empty;
