@@ -361,10 +361,10 @@ public class StoredValueExistingAccountViewModel : ObservableObject
                 Notification = "AddingExistingAccount"
             });
 
-            var getServiceProvider = (App.Current as App).Services.GetService<StoredValueManageProcessingViewModel>();
-            getServiceProvider.transaction ??= new TransactionData();
+            var processingViewModel = (App.Current as App).Services.GetService<StoredValueManageProcessingViewModel>();
+            processingViewModel.transaction ??= new TransactionData();
             Transaction.StoredValueInfo.StoredValueTransactionType = StoredValueTransactionType.AddExistingAccount;
-            getServiceProvider.transaction = Transaction;
+            processingViewModel.transaction = Transaction;
         }
         else
         {
