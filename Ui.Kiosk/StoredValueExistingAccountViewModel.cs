@@ -361,7 +361,7 @@ public class StoredValueExistingAccountViewModel : ObservableObject
                 Notification = "AddingExistingAccount"
             });
 
-            var processingViewModel = (App.Current as App).Services.GetService<StoredValueManageProcessingViewModel>();
+            var processingViewModel = App.Current.Services.GetService<StoredValueManageProcessingViewModel>();
             processingViewModel.transaction ??= new TransactionData();
             Transaction.StoredValueInfo.StoredValueTransactionType = StoredValueTransactionType.AddExistingAccount;
             processingViewModel.transaction = Transaction;
@@ -382,7 +382,7 @@ public class StoredValueExistingAccountViewModel : ObservableObject
             UserControlType = typeof(NewAccountRegistrationControl),
             Notification = "NewAccount"
         });
-        (App.Current as App).Services.GetService<NewAccountRegistrationViewModel>().transaction = Transaction;
+        App.Current.Services.GetService<NewAccountRegistrationViewModel>().transaction = Transaction;
     }
 
     
