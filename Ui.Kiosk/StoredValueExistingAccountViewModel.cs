@@ -248,7 +248,6 @@ public class StoredValueExistingAccountViewModel : ObservableObject
 
     private void KeyboardMessage(KeyboardWindowMessage m)
     {
-        var inputScope = m.InputScope;
         SelectedTextBox = m.TextBoxName;
         TextBoxNameUpdate();
         if (m.isKeyboardOpen)
