@@ -242,8 +242,8 @@ namespace Ui.Kiosk
                 }
                 else
                 {
-                    UserAccountViewModel ucvm = App.Current.Services.GetService<UserAccountViewModel>();
-                    ucvm.isFirstCheckIn = true;
+                    UserAccountViewModel userAccountViewModel = App.Current.Services.GetService<UserAccountViewModel>();
+                    userAccountViewModel.isFirstCheckIn = true;
                     WeakReferenceMessenger.Default.Send(new DialogWindowMessage()
                     {
                         UserControlType = typeof(UserAccountControl),
@@ -276,8 +276,8 @@ namespace Ui.Kiosk
                     {
                         if (e.StoredValueInfo.StoredValueTransactionType == StoredValueTransactionType.LoginAccountForCheckout)
                         {
-                            LogInAccountViewModel lcv = App.Current.Services.GetService<LogInAccountViewModel>();
-                            lcv.isCheckout = true;
+                            LogInAccountViewModel logInAccountViewModel = App.Current.Services.GetService<LogInAccountViewModel>();
+                            logInAccountViewModel.isCheckout = true;
                         }
 
                         if (creditHandlerService.Client is VeCashCard vca)
