@@ -69,7 +69,7 @@ namespace Ui.Kiosk
             }
         }
 
-        private Timer t;
+        private Timer clockTimer;
         private Timer waitTimer;
         private int clicks = 0;
         private IConfigurationService configurationService;
@@ -85,8 +85,8 @@ namespace Ui.Kiosk
             ChangeLanguageCommand = new RelayCommand(ChangeLanguage);
 
             CurrentTime = DateTime.Now.ToShortDateString();
-            t = new Timer(1000);
-            t.Elapsed += T_Elapsed;
+            clockTimer = new Timer(1000);
+            clockTimer.Elapsed += ClockTimer_Elapsed;
 
             waitTimer = new Timer(5000);
             waitTimer.Elapsed += WaitTimer_Elapsed;
@@ -100,13 +100,13 @@ namespace Ui.Kiosk
         private void Loaded()
         {
             DetectLanguage();
-            t.Start();
+            clockTimer.Start();
             SelectedLanguage = LanguageList[0];
         }
 
         private void Unloaded()
         {
-            t.Stop();
+            clockTimer.Stop();
         }
 
         private void ChangeLanguage()
@@ -158,7 +158,7 @@ namespace Ui.Kiosk
             clicks = 0;
         }
 
-        private void T_Elapsed(object sender, ElapsedEventArgs e)
+        private void ClockTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             CurrentTime = DateTime.Now.ToLongTimeString();
             CurrentDate = DateTime.Now.ToShortDateString();
