@@ -64,7 +64,7 @@ namespace Ui.Kiosk
         {
             App.Current.Dispatcher.Invoke(delegate
             {                
-                WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(Kiosk.RedeemPromoCodeFailureControl), Notification = "RedeemPromoCodeFailure" });
+                WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(RedeemPromoCodeFailureControl), Notification = "RedeemPromoCodeFailure" });
             });
         }
 
@@ -74,7 +74,7 @@ namespace Ui.Kiosk
             {
                 var viewModel = App.Current.Services.GetService<RedeemPromoCodeSuccessViewModel>();
                 viewModel.SetRedeemedCredit(decimal.Parse(e.StoredValueInfo.Attributes["Redeemed_Credit"] ?? "0.00"));
-                WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(Kiosk.RedeemPromoCodeSuccessControl), Notification = "RedeemPromoCodeSuccess" });
+                WeakReferenceMessenger.Default.Send(new DialogWindowMessage { UserControlType = typeof(RedeemPromoCodeSuccessControl), Notification = "RedeemPromoCodeSuccess" });
             });
         }
 
@@ -82,7 +82,7 @@ namespace Ui.Kiosk
         {
             App.Current.Dispatcher.Invoke(() =>
             {
-                WeakReferenceMessenger.Default.Send(new DialogWindowMessage() { UserControlType = typeof(Kiosk.RedeemPromoCodeFailureControl), Notification = "RedeemPromoCodeFailure" });
+                WeakReferenceMessenger.Default.Send(new DialogWindowMessage() { UserControlType = typeof(RedeemPromoCodeFailureControl), Notification = "RedeemPromoCodeFailure" });
             });
         }
     }
