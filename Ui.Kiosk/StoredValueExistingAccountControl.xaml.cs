@@ -34,7 +34,7 @@ namespace Ui.Kiosk
 
             NewTextBoxControl control = FindName(m.TextBoxName) as NewTextBoxControl;
 
-            if (control?.Content is Grid registrationText && registrationText.Children[0] is TextBlock textBlock)
+            if (control?.Content is Grid grid && grid.Children[0] is TextBlock textBlock)
             {
                 tbControl = textBlock;
             }
