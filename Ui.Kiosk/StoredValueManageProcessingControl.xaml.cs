@@ -29,11 +29,11 @@ namespace Ui.Kiosk
                 var canvasOutHeight = CanvasOut.ActualHeight;
                 var canvasOutWidth = CanvasOut.ActualWidth;
                 double ellipseStrokeThickness = 34 + 1;
-                double squareFixedSize;
+                double circumference;
 
                 if (canvasOutHeight > canvasOutWidth)//為了永遠讓寬高相等才用正方形去計算三角函數 
                 {
-                    squareFixedSize = Math.PI * (canvasOutWidth - ellipseStrokeThickness);
+                    circumference = Math.PI * (canvasOutWidth - ellipseStrokeThickness);
                     RingCanvas.Width = canvasOutWidth;
                     RingEllipse.Width = canvasOutWidth;
                     RingEllipse.Height = canvasOutWidth;
@@ -48,7 +48,7 @@ namespace Ui.Kiosk
                 }
                 else
                 {
-                    squareFixedSize = Math.PI * (canvasOutHeight - ellipseStrokeThickness);
+                    circumference = Math.PI * (canvasOutHeight - ellipseStrokeThickness);
                     RingCanvas.Width = canvasOutHeight;
                     RingEllipse.Width = canvasOutHeight;
                     RingEllipse.Height = canvasOutHeight;
@@ -59,8 +59,8 @@ namespace Ui.Kiosk
                     CircularBorder.Width = canvasOutHeight;
                     CircularBorder.Height = canvasOutHeight;
                 }
-                var whiteLength = squareFixedSize * 0.9;
-                var grayLength = squareFixedSize - whiteLength;
+                var whiteLength = circumference * 0.9;
+                var grayLength = circumference - whiteLength;
 
                 RingEllipse.StrokeDashArray = new DoubleCollection()
                 {

@@ -28,11 +28,11 @@ namespace Ui.Kiosk
                 var canvasOutHeight = CanvasOut.ActualHeight;
                 var canvasOutWidth = CanvasOut.ActualWidth;
                 double ellipseStrokeThickness = 34 + 1;
-                double squareFixedSize;
+                double circumference;
 
                 if (canvasOutHeight > canvasOutWidth)//為了永遠讓寬高相等才用正方形去計算三角函數 
                 {
-                    squareFixedSize = Math.PI * (canvasOutWidth - ellipseStrokeThickness);
+                    circumference = Math.PI * (canvasOutWidth - ellipseStrokeThickness);
 
                     CircularBorder.Width = canvasOutWidth;
                     CircularBorder.Height = canvasOutWidth;
@@ -41,11 +41,11 @@ namespace Ui.Kiosk
                 }
                 else
                 {
-                    squareFixedSize = Math.PI * (canvasOutHeight - ellipseStrokeThickness);
+                    circumference = Math.PI * (canvasOutHeight - ellipseStrokeThickness);
                     CircularBorder.Width = canvasOutHeight;
                     CircularBorder.Height = canvasOutHeight;
                 }
-                var whiteLength = squareFixedSize * 0.9;
+                var whiteLength = circumference * 0.9;
             }
             else
             {
