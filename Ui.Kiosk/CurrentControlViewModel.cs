@@ -109,12 +109,12 @@ namespace Ui.Kiosk
         /*
          * Logic to determine which view to display on home screen
          */
-        public void SwitchViewContext(SwitchCurrentContentViewMessage msgType)
+        public void SwitchViewContext(SwitchCurrentContentViewMessage message)
         {
             // Avoid multiple invocations & switching to the same UserControl from being set
-            if (msgType.Notification == "SwitchCurrentViewContent" && _currentContent.GetType() != msgType.UserControlType)
+            if (message.Notification == "SwitchCurrentViewContent" && _currentContent.GetType() != message.UserControlType)
             {
-                CurrentContent = (UserControl)Activator.CreateInstance(msgType.UserControlType);
+                CurrentContent = (UserControl)Activator.CreateInstance(message.UserControlType);
             }
         }
     }

@@ -179,10 +179,10 @@ namespace Ui.Kiosk
             }
         }
 
-        public void SwitchViewContext(SwitchViewMessage msgType)
+        public void SwitchViewContext(SwitchViewMessage message)
         {
-            if (msgType.Notification == "SwitchViewContent" && _currentContent.GetType() != msgType.UserControlType)
-                CurrentContent = (UserControl)Activator.CreateInstance(msgType.UserControlType);
+            if (message.Notification == "SwitchViewContent" && _currentContent.GetType() != message.UserControlType)
+                CurrentContent = (UserControl)Activator.CreateInstance(message.UserControlType);
         }
     }
 }
