@@ -958,18 +958,18 @@ namespace Ui.Kiosk
             var castles = deviceService.GetDevice<ICastlesTerminal>();
 
 
-            var ActivCode = string.IsNullOrEmpty(middlewareService.ActivationCode) ? "" : $"(Activation Code: {middlewareService.ActivationCode})";
+            var activationCodeText = string.IsNullOrEmpty(middlewareService.ActivationCode) ? "" : $"(Activation Code: {middlewareService.ActivationCode})";
 
             var configuredName = configurationService.GetValue(SettingNames.NAME);
-            var NAME = string.IsNullOrEmpty(configurationService.GetValue(SettingNames.MIDDLEWARE_MIDDLEWAREAPIKEY)) ? $"UNREGISTERED {ActivCode}" : middlewareService.Unauthorized ? "UNAUTHORIZED " + configuredName : configuredName;
+            var kioskName = string.IsNullOrEmpty(configurationService.GetValue(SettingNames.MIDDLEWARE_MIDDLEWAREAPIKEY)) ? $"UNREGISTERED {activationCodeText}" : middlewareService.Unauthorized ? "UNAUTHORIZED " + configuredName : configuredName;
 
-            var CREDITHANDLER = configurationService.GetValue(SettingNames.CREDITHANDLER_CLIENT);
+            var creditHandlerClient = configurationService.GetValue(SettingNames.CREDITHANDLER_CLIENT);
             CurrentDate = DateTime.Now.Date.ToShortDateString() + " " + DateTime.Now.ToShortTimeString();
             var tv = deviceService.GetTeamViewerId();
             teamViewerId = tv == 0 ? "Not Installed" : tv.ToString("# 000 000 000");
-            KioskNameText = NAME ?? "";
+            KioskNameText = kioskName ?? "";
             KioskTVIDText = $"(TVID: {teamViewerId})";
-            CreditHandlerValue = CREDITHANDLER;
+            CreditHandlerValue = creditHandlerClient;
             SerialNumberValue = SerialNumber.GetMacAddress();
             IPAddressValue = deviceService.GetIpAddress();
             if (!(magneticStripeReader is MockMagneticStripeReader))
