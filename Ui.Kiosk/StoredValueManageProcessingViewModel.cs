@@ -166,7 +166,6 @@ namespace Ui.Kiosk
                     });
 
                     StoredValueExistingAccountViewModel storedValueExisingAccountFail = App.Current.Services.GetService<StoredValueExistingAccountViewModel>();
-                    e.StoredValueInfo = e.StoredValueInfo;
                     e.StoredValueInfo.Barcode = e.Barcode;
                     storedValueExisingAccountFail.Transaction = e;
                 }
@@ -268,7 +267,6 @@ namespace Ui.Kiosk
                         });
 
                         StoredValueExistingAccountViewModel storedValueExisingAccountFail = App.Current.Services.GetService<StoredValueExistingAccountViewModel>();
-                        e.StoredValueInfo = e.StoredValueInfo;
                         e.StoredValueInfo.Barcode = e.Barcode;
                         storedValueExisingAccountFail.Transaction = e;
                     }
