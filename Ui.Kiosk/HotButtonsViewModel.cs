@@ -133,7 +133,7 @@ namespace Ui.Kiosk
                 {
                     Button button = new Button
                     {
-                        Content = product.Name.ToUpper().Trim() ?? "",
+                        Content = product.Name.ToUpper().Trim(),
                         Style = style,
                         Margin = new Thickness(5),
                     };

@@ -379,8 +379,8 @@ namespace Ui.Kiosk
                 {
                     Button button = new Button
                     {
-                        Content = product.Name.ToUpper().Trim() ?? "",
-                        Uid = product.Price.ToString("c").Trim() ?? "",
+                        Content = product.Name.ToUpper().Trim(),
+                        Uid = product.Price.ToString("c").Trim(),
                         Style = productButtonStyle
                     };
                     button.Click += (s, args) => { SelectProduct(product); };
